@@ -1,0 +1,17 @@
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+namespace FishNet.Serializing.Generated
+{
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    public static class GeneratedComparers___Internal
+    {
+        /// <summary>
+        /// No custom comparers are registered for these types.
+        /// </summary>
+        [RuntimeInitializeOnLoadMethod]
+        private static void InitializeOnce()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * Lists the card-holding modes: None, Hold and View.
+ */
+namespace Platform.View.Avatars {
+    public enum CardHoldMode {
+        None,
+        Hold,
+        View
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Durak.View.Table
+{
+    public enum DurakGazeKind { Keep, TableCenter, Seat, Forward }
+}
