@@ -22,7 +22,7 @@ namespace Blackjack.Bots
             // 10 and 800 becomes 500; if MinBet exceeds MaxBet, MaxBet wins.
             int amount = System.Math.Min(System.Math.Max(_betAmount, rules.MinBet), rules.MaxBet);
             bet = new Bet(amount);
-            return BetDecision.Place;
+            return BetDecision.Placed;
         }
 
         public InsuranceDecision DecideInsurance(in TurnContext context)

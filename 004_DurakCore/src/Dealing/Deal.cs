@@ -25,7 +25,7 @@ public static class Deal
     public static Suit? TrumpOf(DurakRules rules, DurakDeck deck)
     {
         // Any mode other than the bottom card gives no trump.
-        return rules.Trump == TrumpMode.BottomCard ? deck.Bottom.Suit : null;
+        return rules.Trump == TrumpMode.Single ? deck.Bottom.Suit : null;
     }
 
     /// <returns>Руки игроков в порядке раздачи.</returns>

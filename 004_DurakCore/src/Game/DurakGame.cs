@@ -154,7 +154,7 @@ public sealed class DurakGame
     public void Start(IReadOnlyList<IDurakDecider?> deciders, DurakDeck deck)
     {
         // A game runs once; calling Start again, even after the game has finished, throws.
-        if (Phase != GamePhase.NotStarted)
+        if (Phase != GamePhase.Idle)
             throw new InvalidOperationException("Партия уже начата.");
 
         // Copied so that later changes to the caller's list do not change who is seated;
@@ -198,7 +198,7 @@ public sealed class DurakGame
     /// Просит решение сначала у обязанных мест, затем у тех, кто может подбросить. Возвращает
     /// false, когда ни один решатель не сходил.
     /// </summary>
-    public bool Advance() => Phase == GamePhase.NotStarted
+    public bool Advance() => Phase == GamePhase.Idle
         ? throw new InvalidOperationException("Партия не начата: сначала Start.")
         : IsFinished
             ? false
@@ -233,7 +233,7 @@ public sealed class DurakGame
     {
         // Ownership is checked first for every kind of decision, and OwnsAll also rejects a card
         // listed twice.
-        if (IsFinished || Phase == GamePhase.NotStarted || !OwnsAll(seat, decision.Cards))
+        if (IsFinished || Phase == GamePhase.Idle || !OwnsAll(seat, decision.Cards))
             return false;
 
         var isDefender = Phase == GamePhase.Defense && seat == CurrentBout!.Defender;
@@ -277,8 +277,8 @@ public sealed class DurakGame
         var required = IsRequired(seat);
         var mayThrowIn = MayThrowIn(seat);
         // Example: a non-obliged seat that may throw in gets ThrowIn; a seat with neither right
-        // gets NotStarted and, after Reset, no cards.
-        var phase = required ? Phase : (mayThrowIn ? GamePhase.ThrowIn : GamePhase.NotStarted);
+        // gets Idle and, after Reset, no cards.
+        var phase = required ? Phase : (mayThrowIn ? GamePhase.ThrowIn : GamePhase.Idle);
 
         // Phase is tested first, so CurrentBout is read only during Defense.
         var isDefender = Phase == GamePhase.Defense && seat == CurrentBout!.Defender;
@@ -288,7 +288,7 @@ public sealed class DurakGame
             canTake: isDefender && CurrentBout!.CanTake(),
             canPass: required && Phase == GamePhase.ThrowIn);
 
-        if (phase == GamePhase.NotStarted)
+        if (phase == GamePhase.Idle)
             return;
 
         // Each card is tested against every kind of move, and AddCard drops cards that have no
@@ -577,7 +577,7 @@ public sealed class DurakGame
     private void RevealBottomCard()
     {
         // Only the bottom-card mode logs a reveal; other modes show no card.
-        if (Rules.Trump == TrumpMode.BottomCard)
+        if (Rules.Trump == TrumpMode.Single)
             _events.Add(DurakEvent.BottomCardRevealed(_deck.Bottom));
     }
 

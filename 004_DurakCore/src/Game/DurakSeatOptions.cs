@@ -25,7 +25,7 @@ public sealed class DurakSeatOptions
 
     /// <summary>
     /// Фаза для места: при обязательном ходе фаза партии, при праве подбросить —
-    /// <see cref="GamePhase.ThrowIn"/>. Иначе <see cref="GamePhase.NotStarted"/>: карт в снимке нет.
+    /// <see cref="GamePhase.ThrowIn"/>. Иначе <see cref="GamePhase.Idle"/>: карт в снимке нет.
     /// </summary>
     public GamePhase Phase { get; private set; }
 

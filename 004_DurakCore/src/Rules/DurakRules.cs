@@ -1,7 +1,9 @@
 /*
  * Settings enums for a game: the deck size, who may throw in, and whether there is a single trump
- * suit.
+ * suit; DurakRules holds one choice of each and checks a player count against the deck.
  */
+using System;
+
 namespace Durak.Core.Rules
 {
     public enum DeckSize
@@ -33,4 +35,25 @@ namespace Durak.Core.Rules
         None,
     }
 
+    /// <summary>Правила одной партии.</summary>
+    public sealed class DurakRules
+    {
+        /// <summary>Карт на руке при раздаче.</summary>
+        private const int HandSize = 6;
+
+        public DeckSize Deck { get; set; } = DeckSize.Small36;
+        public TrumpMode Trump { get; set; }
+        public ThrowInMode ThrowIn { get; set; }
+        public bool TransferEnabled { get; set; }
+
+        /// <summary>
+        /// Throws for fewer than two players or more than the deck deals six cards to: 6 for 36
+        /// cards, 8 for 52.
+        /// </summary>
+        public void Validate(int players)
+        {
+            if (players < 2 || players * HandSize > (int)Deck)
+                throw new ArgumentOutOfRangeException(nameof(players), players, $"Колода {(int)Deck} карт не раздаётся на {players} игроков.");
+        }
+    }
 }

@@ -288,10 +288,10 @@ namespace Blackjack.Core.Round
 
             Seat seat = _seats[_betCursor];
             BetDecision decision = GetProvider(seat).DecideBet(seat, _rules, out Bet bet);
-            if (decision == BetDecision.Pending)
+            if (decision == BetDecision.NotReady)
                 return false;
 
-            // Any decision other than Pending or Placed still advances the cursor, so that seat
+            // Any decision other than NotReady or Placed still advances the cursor, so that seat
             // sits the round out.
             if (decision == BetDecision.Placed)
                 PlaceBet(seat, bet);
@@ -355,7 +355,7 @@ namespace Blackjack.Core.Round
             var ctx = new TurnContext(seat, 0, DealerUpCard, _rules);
 
             InsuranceDecision decision = provider.DecideInsurance(in ctx);
-            if (decision == InsuranceDecision.Pending)
+            if (decision == InsuranceDecision.NotReady)
                 return false;
             if (decision == InsuranceDecision.Take)
                 TakeInsurance(seat);
