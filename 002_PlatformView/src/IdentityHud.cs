@@ -120,7 +120,7 @@ namespace Platform.View
                     return string.Format("Слишком коротко, нужно хотя бы {0} символа.", 2);
                 case NicknameProblem.TooLong:
                     return string.Format("Слишком длинно, не больше {0} символов.", 16);
-                case NicknameProblem.InvalidCharacters:
+                case NicknameProblem.ForbiddenCharacter:
                     return "Разрешены буквы, цифры, пробел, дефис и подчёркивание.";
                 default:
                     return string.Empty;

@@ -1,0 +1,5 @@
+/* Stand-in for the FishNet networking library: the mark of a broadcast message. */
+namespace FishNet.Broadcast
+{
+    public interface IBroadcast { }
+}

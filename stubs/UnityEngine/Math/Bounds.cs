@@ -1,0 +1,17 @@
+/*
+ * Stand-in for the Unity engine: Bounds, an axis-aligned box given by its centre and extents.
+ */
+namespace UnityEngine
+{
+    public struct Bounds
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+
+        public Vector3 size => extents * 2f;
+        public Vector3 min => center - extents;
+        public Vector3 max => center + extents;
+    }
+}
