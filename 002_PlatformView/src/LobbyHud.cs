@@ -176,7 +176,7 @@ namespace Platform.View
             {
                 // While syncing, the panel shows only a wait message, so no requests can be sent
                 // before the server answers.
-                case LobbyState.Syncing:
+                case LobbyState.Waiting:
                     GUILayout.Label("Ждём сервер…");
                     break;
                 case LobbyState.InRoom:
@@ -204,11 +204,11 @@ namespace Platform.View
             problem switch
             {
                 RoomProblem.BadCode => "Код не разобрать. Шесть символов, буквы и цифры.",
-                RoomProblem.UnknownRoom => "Комнаты с таким кодом нет.",
-                RoomProblem.RoomIsOpening => "Комната ещё открывается, попробуй через миг.",
-                RoomProblem.RoomLimitReached => "Сервер больше комнат не держит.",
+                RoomProblem.NoSuchRoom => "Комнаты с таким кодом нет.",
+                RoomProblem.RoomNotReady => "Комната ещё открывается, попробуй через миг.",
+                RoomProblem.RoomsAreFull => "Сервер больше комнат не держит.",
                 RoomProblem.UnknownGame => "Такой игры нет.",
-                RoomProblem.WrongSettings => "Настройки комнаты не приняты.",
+                RoomProblem.BadSettings => "Настройки комнаты не приняты.",
                 RoomProblem.NoAnswer => "Сервер не ответил. Проверь связь.",
                 _ => string.Empty,
             };

@@ -57,7 +57,7 @@ namespace Platform.Net
             if (!InviteLink.TryReadCodeOrLink(codeOrLink, out var code))
             {
                 // Код не разобрать — смысла идти на сервер нет.
-                _flow.Refuse(RoomProblem.WrongCodeInLink);
+                _flow.Refuse(RoomProblem.BadCode);
                 return;
             }
             if (!_flow.Ask()) return;
@@ -113,7 +113,7 @@ namespace Platform.Net
 
         /// <summary>
         /// Читает правила комнаты. Негодная игра или опечатка в правилах дают отказ
-        /// (<see cref="RoomProblem.WrongGame"/>, <see cref="RoomProblem.BadGameOptions"/>).
+        /// (<see cref="RoomProblem.UnknownGame"/>, <see cref="RoomProblem.BadSettings"/>).
         /// </summary>
         private bool TryReadSettings(string game, int seatCount, int botCount, string options, int clientId, out RoomSettings settings, out RoomProblem problem)
         {
@@ -123,7 +123,7 @@ namespace Platform.Net
             {
                 Debug.LogWarning($"RoomRegistry: игрок {clientId} прислал негодный идентификатор игры «{game}».", this);
 
-                problem = RoomProblem.WrongGame;
+                problem = RoomProblem.UnknownGame;
                 return false;
             }
 
@@ -131,7 +131,7 @@ namespace Platform.Net
             {
                 Debug.LogWarning($"RoomRegistry: игрок {clientId} прислал негодные правила — {why}", this);
 
-                problem = RoomProblem.BadGameOptions;
+                problem = RoomProblem.BadSettings;
                 return false;
             }
 
@@ -217,7 +217,7 @@ namespace Platform.Net
             if (!RoomCode.TryParse(code, out var roomCode))
             {
                 Debug.LogWarning($"RoomRegistry: игрок {caller.ClientId} прислал негодный код «{code}».", this);
-                ReceiveRefusal(caller, RoomProblem.WrongCodeInLink);
+                ReceiveRefusal(caller, RoomProblem.BadCode);
                 return;
             }
 

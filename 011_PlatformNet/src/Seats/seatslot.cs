@@ -20,8 +20,8 @@ namespace Platform.Net.Seats
         }
 
         /// <summary>
-        /// A seat counts as available in any state but Taken.
+        /// A seat counts as available in any state but Player.
         /// </summary>
-        public bool IsAvailable => Occupancy != SeatOccupancy.Taken;
+        public bool IsAvailable => Occupancy != SeatOccupancy.Player;
     }
 }
