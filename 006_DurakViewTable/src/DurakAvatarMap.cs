@@ -23,38 +23,38 @@ namespace Durak.View.Table
         {
             switch (gameEvent.Type)
             {
-                case DurakEventType.Passed: return SeatGesture.Knock;
-                case DurakEventType.Took: return SeatGesture.Take;
-                case DurakEventType.BeatenOff: return SeatGesture.Brush;
-                case DurakEventType.GameOver:
+                case DurakEventType.Passed: return SeatGesture.SlamTable;
+                case DurakEventType.PickedUp: return SeatGesture.None;
+                case DurakEventType.BeatOff: return SeatGesture.Bito;
+                case DurakEventType.GameEnded:
                     // A game over with Seat -1 has nobody to play Lose, so it falls back to
                     // Default.
-                    return gameEvent.Seat != -1 ? SeatGesture.Lose : SeatGesture.Default;
-                default: return SeatGesture.Default;
+                    return gameEvent.Seat != -1 ? SeatGesture.Despair : SeatGesture.None;
+                default: return SeatGesture.None;
             }
         }
 
         // «Бита» — дело атакующего, остальное — того, чьё место в событии.
         public static int ActorOf(DurakEvent gameEvent, int attacker) =>
-            gameEvent.Type == DurakEventType.BeatenOff ? attacker : gameEvent.Seat;
+            gameEvent.Type == DurakEventType.BeatOff ? attacker : gameEvent.Seat;
 
         public static SeatGesture GestureOf(DurakEmote emote)
         {
             switch (emote)
             {
-                case DurakEmote.ThumbsUp: return SeatGesture.ThumbsUp;
-                case DurakEmote.Applause: return SeatGesture.Applause;
-                case DurakEmote.Facepalm: return SeatGesture.Facepalm;
-                case DurakEmote.Wave: return SeatGesture.Wave;
-                default: return SeatGesture.Default;
+                case DurakEmote.Nose: return SeatGesture.Nose;
+                case DurakEmote.Pistol: return SeatGesture.Pistol;
+                case DurakEmote.MiddleFinger: return SeatGesture.MiddleFinger;
+                case DurakEmote.MiddleFingerToAll: return SeatGesture.MiddleFingerToAll;
+                default: return SeatGesture.None;
             }
         }
 
         // Остальные отзываются только на проигравшего в конце партии.
         public static SeatGesture ReactionOf(DurakEvent gameEvent) =>
-            gameEvent.Type == DurakEventType.GameOver && gameEvent.Seat != -1
-                ? SeatGesture.Laugh
-                : SeatGesture.Default;
+            gameEvent.Type == DurakEventType.GameEnded && gameEvent.Seat != -1
+                ? SeatGesture.Cheer
+                : SeatGesture.None;
 
         /// <summary>
         /// Attacks, defences, throw-ins, transfers and beating off draw eyes to the cards in the
@@ -69,14 +69,13 @@ namespace Durak.View.Table
                 case DurakEventType.Defended:
                 case DurakEventType.ThrownIn:
                 case DurakEventType.Transferred:
-                case DurakEventType.BeatenOff:
+                case DurakEventType.BeatOff:
                     return DurakGaze.TableCenter;
-                case DurakEventType.AttackStarted:
-                case DurakEventType.DefenseStarted:
+                case DurakEventType.BoutStarted:
                 case DurakEventType.TakeDeclared:
-                case DurakEventType.Took:
+                case DurakEventType.PickedUp:
                     return DurakGaze.AtSeat(gameEvent.Seat);
-                case DurakEventType.GameOver:
+                case DurakEventType.GameEnded:
                     return gameEvent.Seat != -1 ? DurakGaze.AtSeat(gameEvent.Seat) : DurakGaze.Forward;
                 default:
                     return DurakGaze.Keep;

@@ -67,7 +67,7 @@ namespace Durak.View.Table
         {
             // The attacker is recorded before the live check. Events replayed during a restore
             // therefore still leave it correct for the next live BeatenOff.
-            if (gameEvent.Type == DurakEventType.AttackStarted) _attacker = gameEvent.Seat;
+            if (gameEvent.Type == DurakEventType.BoutStarted) _attacker = gameEvent.Seat;
             if (live == false) return; // восстановление ничего не исполняет
 
             LookAt(DurakAvatarMap.GazeOf(gameEvent));
@@ -85,7 +85,7 @@ namespace Durak.View.Table
             // The reaction check sits in the loop condition, so a Default reaction plays nothing.
             // For a game over lost by seat 2 at a table of four, seat 2 plays Lose and seats 0, 1
             // and 3 play Laugh.
-            for (var seat = 0; seat < _table.SeatCount && reaction != SeatGesture.Default; seat++)
+            for (var seat = 0; seat < _table.SeatCount && reaction != SeatGesture.None; seat++)
                 if (seat != actor) PlayAt(seat, reaction);
         }
 
@@ -93,7 +93,7 @@ namespace Durak.View.Table
         {
             var avatar = _figures.AvatarAt(seat);
             // A Default gesture plays nothing, and seats without an avatar are skipped.
-            if (gesture != SeatGesture.Default && avatar != null) avatar.Play(gesture);
+            if (gesture != SeatGesture.None && avatar != null) avatar.Play(gesture);
         }
 
         private void LookAt(DurakGaze gaze)

@@ -398,7 +398,7 @@ namespace Durak.View.Table
             _takes.EndPrepare();
             // Set after PrepareTake, so the JustDealt event itself and every draw before it go
             // without the take arm.
-            _dealt |= gameEvent.Type == DurakEventType.JustDealt;
+            _dealt |= gameEvent.Type == DurakEventType.FirstAttackerChosen;
 
             // The throw starts only after Relayout has given it the targets of the played cards.
             if (thrown) _throws.Begin(HeldCardLength);
@@ -437,16 +437,16 @@ namespace Durak.View.Table
         private static bool IsPlay(DurakEventType type)
         {
             return type == DurakEventType.Attacked
-                || type == DurakEventType.Answered
+                || type == DurakEventType.Defended
                 || type == DurakEventType.ThrownIn
-                || type == DurakEventType.ThrownInDone;
+                || type == DurakEventType.Transferred;
         }
 
         private void TakeCardsFor(DurakEvent gameEvent, bool animate)
         {
             switch (gameEvent.Type)
             {
-                case DurakEventType.TrumpSet:
+                case DurakEventType.BottomCardRevealed:
                     // The trump card spawns face up on the top deck layer; LayDeck then moves it
                     // to the trump spot.
                     _known.Add(gameEvent.Cards[0].Id, Spawn(DeckTop(), gameEvent.Cards[0]));
@@ -457,17 +457,17 @@ namespace Durak.View.Table
                     break;
 
                 case DurakEventType.Attacked:
-                case DurakEventType.Answered:
+                case DurakEventType.Defended:
                 case DurakEventType.ThrownIn:
-                case DurakEventType.ThrownInDone:
+                case DurakEventType.Transferred:
                     RevealPlayedCards(gameEvent.Seat, gameEvent.Cards);
                     break;
 
-                case DurakEventType.TakesAll:
+                case DurakEventType.PickedUp:
                     PickUpCards(gameEvent.Seat, gameEvent.Cards, animate);
                     break;
 
-                case DurakEventType.BoutClosed:
+                case DurakEventType.BeatOff:
                     BeatOffCards(gameEvent.Cards, animate);
                     break;
             }

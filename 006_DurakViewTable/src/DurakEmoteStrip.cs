@@ -15,7 +15,7 @@ namespace Durak.View.Table
     {
         private const float StripHeight = 40f;
         private const float Gap = 4f;
-        private static readonly DurakEmote[] Emotes = { DurakEmote.Nose, DurakEmote.Gun, DurakEmote.Finger, DurakEmote.FingerAll };
+        private static readonly DurakEmote[] Emotes = { DurakEmote.Nose, DurakEmote.Pistol, DurakEmote.MiddleFinger, DurakEmote.MiddleFingerToAll };
         /// <summary>
         /// Matched to Emotes by index, so both arrays must keep the same order and length.
         /// </summary>

@@ -139,9 +139,9 @@ namespace Durak.View.Table
 
         private void Collect(DurakEvent gameEvent, bool live)
         {
-            if (gameEvent.Type == DurakEventType.OutOfGame)
+            if (gameEvent.Type == DurakEventType.PlayerOut)
                 _outOrder.Add(gameEvent.Seat);
-            else if (gameEvent.Type == DurakEventType.GameOver)
+            else if (gameEvent.Type == DurakEventType.GameEnded)
             {
                 _text = DurakGameOverText.Describe(gameEvent.Seat, _outOrder, _table.Viewer, _nameOf);
                 _shownText = Emphasize(_text);

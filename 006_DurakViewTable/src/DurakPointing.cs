@@ -100,7 +100,7 @@ namespace Durak.View.Table
         private void AimAt(SeatReach arm, CardView card, float cardLength)
         {
             var card3 = card.transform;
-            arm.Use(ReachClip.Point);
+            arm.Use(ReachClip.Play);
             arm.Drive(_timing.Hover, 1f, 1f);
             arm.SetPinch(0f);
             // Aims GripShare of the way along the card's forward axis: a length of 0.09 gives a

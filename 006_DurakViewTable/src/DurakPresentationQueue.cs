@@ -114,13 +114,13 @@ namespace Durak.View.Table
         {
             switch (type)
             {
-                case DurakEventType.Drew: return DrawHold;
-                case DurakEventType.Played:
+                case DurakEventType.CardDrawn: return DrawHold;
+                case DurakEventType.Attacked:
                 case DurakEventType.Defended:
                 case DurakEventType.Transferred:
-                case DurakEventType.Threw: return PlayHold;
-                case DurakEventType.Taking:
-                case DurakEventType.Passed: return CollectHold;
+                case DurakEventType.ThrownIn: return PlayHold;
+                case DurakEventType.PickedUp:
+                case DurakEventType.BeatOff: return CollectHold;
                 // Events without an animation hold nothing, so the next item may show on the
                 // following tick.
                 default: return 0f;

@@ -35,6 +35,7 @@ namespace Durak.View.Table
         private readonly List<ISeatAvatar> _avatars = new List<ISeatAvatar>();
         private readonly List<AvatarGaze> _gazes = new List<AvatarGaze>();
         private readonly List<CardHoldPose> _holdPoses = new List<CardHoldPose>();
+        private readonly List<SeatReach> _reaches = new List<SeatReach>();
         private int _seatsInLayout = 0;
 
         /// <summary>
@@ -85,6 +86,29 @@ namespace Durak.View.Table
             return seat < 0 || seat >= _holdPoses.Count || _holdPoses[seat] == null
                 ? null
                 : _holdPoses[seat]!.FanAnchor;
+        }
+
+        /// <summary>
+        /// Рука места, готовая тянуться к столу; <c>null</c> — такого места или руки нет.
+        /// </summary>
+        public SeatReach? ReachAt(int seat)
+        {
+            var reach = seat < 0 || seat >= _reaches.Count ? null : _reaches[seat];
+            return reach != null && reach.IsReady ? reach : null;
+        }
+
+        /// <summary>
+        /// Темп рук всех мест: очередь показа ускоряет их вместе с картами.
+        /// </summary>
+        public void SetReachSpeed(float speed)
+        {
+            foreach (var reach in _reaches)
+            {
+                if (reach != null)
+                {
+                    reach.Speed = speed;
+                }
+            }
         }
 
         private void Awake()
@@ -172,7 +196,7 @@ namespace Durak.View.Table
             if (_holdPoses[seat] != null)
             {
                 // Игрок держит карты веером, остальные — перед собой.
-                _holdPoses[seat]!.Mode = seat == _table!.Viewer ? CardHoldMode.Fan : CardHoldMode.InFront;
+                _holdPoses[seat]!.Mode = seat == _table!.Viewer ? CardHoldMode.View : CardHoldMode.Hold;
             }
         }
 
@@ -212,7 +236,7 @@ namespace Durak.View.Table
                 _root.SetParent(transform, false);
             }
 
-            // The four lists grow together, so index i in each always belongs to figure i.
+            // The five lists grow together, so index i in each always belongs to figure i.
             while (_figures.Count < count)
             {
                 var figure = Instantiate(_characterPrefab, _root);
@@ -223,6 +247,7 @@ namespace Durak.View.Table
                 _avatars.Add(figure.GetComponent<ISeatAvatar>());
                 _gazes.Add(figure.GetComponent<AvatarGaze>());
                 _holdPoses.Add(figure.GetComponent<CardHoldPose>());
+                _reaches.Add(figure.GetComponent<SeatReach>());
                 ReportMissingParts(_figures.Count - 1);
             }
         }

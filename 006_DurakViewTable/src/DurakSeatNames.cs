@@ -17,7 +17,7 @@ namespace Durak.View.Table
         {
             // A seat that has turned open but still holds cards still counts as taken, so its
             // figure and label stay until the hand is empty.
-            return seating.GetOccupancy(seat) != SeatOccupancy.Open
+            return seating.GetOccupancy(seat) != SeatOccupancy.Empty
                 || (state != null && state.HandCount(seat) > 0);
         }
 

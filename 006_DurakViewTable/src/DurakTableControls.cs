@@ -230,8 +230,8 @@ namespace Durak.View.Table
             // Bounded by both the table's seat count and the number of labels.
             for (int seat = 0; seat < _table.SeatCount && seat < SitLabels.Length; seat++)
             {
-                // Only seats not reported Filled get a button.
-                if (_seating.GetOccupancy(seat) != SeatOccupancy.Filled
+                // Only seats not reported Player get a button.
+                if (_seating.GetOccupancy(seat) != SeatOccupancy.Player
                     && GUILayout.Button(SitLabels[seat]))
                 {
                     _seatRequests.RequestSitDown(seat);
@@ -264,7 +264,7 @@ namespace Durak.View.Table
             }
             // Offered only while defending and only when at least one card in the options allows a
             // transfer.
-            if (options.Phase == GamePhase.Defending && HasTransferCard(options))
+            if (options.Phase == GamePhase.Defense && HasTransferCard(options))
             {
                 // A toggle drawn in button style reads as a pressed button and returns the new
                 // state.
@@ -308,7 +308,7 @@ namespace Durak.View.Table
         {
             // The marker shows only while defending outside transfer mode and with a selected
             // index still inside the presenter's pair count.
-            if (_moves.MyTurnPhase != GamePhase.Defending || _transfer
+            if (_moves.MyTurnPhase != GamePhase.Defense || _transfer
                 || _selectedPair < 0 || _selectedPair >= _cards.PairCount) { return; }
             // The point is lifted slightly above the pair, then flipped to GUI y and raised by 40
             // pixels, so the arrow sits over the pair.
@@ -342,11 +342,11 @@ namespace Durak.View.Table
         private bool TryPlayAt(Camera view, Vector2 point)
         {
             // Watchers cannot act, and a presenter still animating ignores input.
-            if (_moves.MyTurnPhase == GamePhase.Watching || !_cards.IsIdle) { return false; }
+            if (_moves.MyTurnPhase == GamePhase.Idle || !_cards.IsIdle) { return false; }
             var state = _source.ClientState;
             // A defender clicking an unbeaten pair selects it as the target and leaves transfer
             // mode; a beaten pair falls through to the own-card check.
-            if (_moves.MyTurnPhase == GamePhase.Defending
+            if (_moves.MyTurnPhase == GamePhase.Defense
                 && _cards.TryPickPair(view, point, out int pair)
                 && !state.Table[pair].IsBeaten)
             {
@@ -388,7 +388,7 @@ namespace Durak.View.Table
             // On the local player's turn the line shows the countdown; otherwise it shows whether
             // throwing in is possible.
             if (_moves.IsMyTurn) { return TimerLine(); }
-            return _moves.MyTurnPhase == GamePhase.Throwing
+            return _moves.MyTurnPhase == GamePhase.ThrowIn
                 ? "Можно подкинуть — светлые карты."
                 : "Ходит другой игрок.";
         }
@@ -422,7 +422,7 @@ namespace Durak.View.Table
             _trumpBadge = TrumpBadge(state.BottomCard, state.DeckRemaining);
             // Transfer is cleared whenever the phase is not Defending, and when a turn has just
             // begun, so each new defence starts in normal mode.
-            if ((_moves.MyTurnPhase != GamePhase.Defending)
+            if ((_moves.MyTurnPhase != GamePhase.Defense)
                 || (_moves.IsMyTurn && !_wasMyTurn)) { _transfer = false; }
             // Выбранное перезащищать нельзя; новый ход начинается с открытой пары.
             if (_selectedPair < 0 || _selectedPair >= state.Table.Count || state.Table[_selectedPair].IsBeaten)
@@ -449,18 +449,18 @@ namespace Durak.View.Table
             if (!_moves.IsMyTurn)
             {
                 // Off-turn the hint is about throwing in when possible, otherwise about look mode.
-                return _moves.MyTurnPhase != GamePhase.Throwing
+                return _moves.MyTurnPhase != GamePhase.ThrowIn
                     ? LookHint()
                     : aim ? "Наведите точку на светлую карту и кликните, чтобы подкинуть."
                           : "Кликните светлую карту, чтобы подкинуть.";
             }
             switch (_moves.MyTurnPhase)
             {
-                case GamePhase.Attacking:
+                case GamePhase.Attack:
                     return aim ? "Наведите точку на карту и кликните, чтобы сходить."
                                : "Кликните карту, чтобы сходить.";
-                case GamePhase.Defending:  return DefenseHint(aim);
-                case GamePhase.Throwing:
+                case GamePhase.Defense:  return DefenseHint(aim);
+                case GamePhase.ThrowIn:
                     return aim ? "Наведите точку на карту и кликните, чтобы подкинуть."
                                : "Кликните карту, чтобы подкинуть, или «Пас».";
                 default:                   return string.Empty;
@@ -504,9 +504,9 @@ namespace Durak.View.Table
         {
             switch (phase)
             {
-                case GamePhase.Attacking:  return "ходите";
-                case GamePhase.Defending:  return "отбивайтесь";
-                case GamePhase.Throwing:   return "подкидывайте";
+                case GamePhase.Attack:  return "ходите";
+                case GamePhase.Defense:  return "отбивайтесь";
+                case GamePhase.ThrowIn:   return "подкидывайте";
                 // Any other phase falls back to the enum name.
                 default:                   return phase.ToString();
             }

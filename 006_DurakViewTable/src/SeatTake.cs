@@ -213,7 +213,7 @@ namespace Durak.View.Table
 
         private void Begin()
         {
-            _arm.Use(ReachClip.Give);
+            _arm.Use(ReachClip.Take);
             // Only an idle arm jumps to Hover, so a series begun while the arm is returning starts
             // from the arm's current clip time.
             if (_phase == Phase.Idle) _arm.JumpTo(_timing.Hover);

@@ -99,7 +99,7 @@ namespace Durak.View.Table
         public void Begin(float cardLength)
         {
             _cardLength = cardLength;
-            _arm.Use(ReachClip.Take);
+            _arm.Use(ReachClip.Play);
             // Only an idle arm jumps to Hover; an arm that ReleaseNow sent to Returning keeps its
             // current clip time.
             if (_phase == Phase.Idle) _arm.JumpTo(_timing.Hover);

@@ -1,7 +1,7 @@
 /*
  * The start: builds the boot scene, runs frames and reads one command a line from standard input,
  * printing the screen after each (see the README for the commands).
- *   dotnet run --project examples/ClubPlayer [-- [--url ADDRESS] [--no-server]]
+ *   dotnet run --project examples/ClubPlayer [-- [blackjack] [--url ADDRESS] [--no-server]]
  */
 using System;
 using System.Globalization;
@@ -23,15 +23,21 @@ namespace ClubPlayer
         public static int Main(string[] args)
         {
             bool startServer = true;
+            string scene = "club";
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--url" && i + 1 < args.Length)
                     Player.PageUrl = args[++i];
                 else if (args[i] == "--no-server")
                     startServer = false;
+                else
+                    scene = args[i];
             }
 
-            Boot.BuildScene(startServer);
+            if (scene == "blackjack")
+                BlackjackScene.Build();
+            else
+                Boot.BuildScene(startServer);
             Run(SettleTime);
             var output = Console.Out;
             string clipboard = GUIUtility.systemCopyBuffer;

@@ -13,7 +13,7 @@ namespace Platform.View.Avatars
     /// Аватар на Animator'е: каждый жест — триггер машины состояний.
     /// </summary>
     [RequireComponent(typeof(Animator))]
-    public sealed class AnimatorSeatAvatar : MonoBehaviour, ISeatAvatar
+    public sealed partial class AnimatorSeatAvatar : MonoBehaviour, ISeatAvatar
     {
         static readonly int CheerTrigger = Animator.StringToHash("Cheer");
         static readonly int SlamTrigger = Animator.StringToHash("Slam");
@@ -46,7 +46,7 @@ namespace Platform.View.Avatars
 
         private static int GetTrigger(SeatGesture gesture)
         {
-            // Any other SeatGesture value falls to zero and plays nothing.
+            // Any other SeatGesture value goes to the Blackjack set (AnimatorSeatAvatar.2.cs).
             return gesture switch
             {
                 SeatGesture.Cheer => CheerTrigger,
@@ -58,7 +58,7 @@ namespace Platform.View.Avatars
                 SeatGesture.MiddleFinger => MiddleFingerTrigger,
                 SeatGesture.MiddleFingerToAll => MiddleFingerToAllTrigger,
 
-                _ => 0,
+                _ => BlackjackTrigger(gesture),
             };
         }
     }

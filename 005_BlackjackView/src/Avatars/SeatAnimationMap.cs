@@ -15,10 +15,10 @@ namespace Blackjack.View.Avatars
             switch (roundEvent.Type)
             {
                 // Only Hit and Stand give a gesture; other actions return None.
-                case RoundEventType.PlayerAction:
+                case RoundEventType.PlayerActed:
                     return FromAction(roundEvent.Action);
 
-                case RoundEventType.HandResolved:
+                case RoundEventType.HandSettled:
                     return FromOutcome(roundEvent.Outcome);
 
                 default:
@@ -28,16 +28,16 @@ namespace Blackjack.View.Avatars
 
         private static SeatGesture FromAction(PlayerAction action) => action switch
         {
-            PlayerAction.Hit => SeatGesture.Hit,
-            PlayerAction.Stand => SeatGesture.Stand,
+            PlayerAction.Hit => SeatGesture.TapTable,
+            PlayerAction.Stand => SeatGesture.WaveOff,
             _ => SeatGesture.None,
         };
 
         // Blackjack и перебор — одна и та же «взрывная» кривая.
         private static SeatGesture FromOutcome(HandOutcome outcome) => outcome switch
         {
-            HandOutcome.Blackjack or HandOutcome.Bust => SeatGesture.Blackjack,
-            HandOutcome.PlayerWin or HandOutcome.DealerWin => SeatGesture.Shrug,
+            HandOutcome.Blackjack or HandOutcome.Bust => SeatGesture.Cheer,
+            HandOutcome.Win or HandOutcome.Lose => SeatGesture.Despair,
             _ => SeatGesture.None,
         };
     }

@@ -5,12 +5,16 @@
  * the EventReceived that this class forwards to other components. Cards come from a CardPool and
  * are tracked per seat and hand, with the dealer at seat index -1. Only one card flies at a time:
  * starting a new flight snaps the previous card to its target, and while the queue is catching up,
- * cards are placed directly.
+ * cards are placed directly. A placed bet is stacked as chips from a ChipPool on the seat's bet
+ * box, and the seat's figure plays the gesture SeatAnimationMap gives for an action or an outcome.
  */
 using System;
 using System.Collections.Generic;
 using Blackjack.Core.Round;
+using Blackjack.View.Avatars;
+using Blackjack.View.Chips;
 using Platform.Cards;
+using Platform.View.Avatars;
 using Platform.View.Cards;
 using UnityEngine;
 
@@ -25,6 +29,9 @@ public sealed class TableCardPresenter: MonoBehaviour,IRoundPresentation
  /// </summary>
  private readonly Dictionary<int,List<CardView>> _cardsInHand=new Dictionary<int,List<CardView>>();
  [SerializeField] private CardPool _pool;
+ /// <summary>Chips of the bets, stacked on each seat's bet box.</summary>
+ [SerializeField] private ChipPool _chips;
+ private readonly List<int> _chipStack=new List<int>();
  [SerializeField] private float _flightSeconds=0.35f;
  [SerializeField] private float _cardStep=0.03f;
  [SerializeField] private float _cardLift=0.003f;
@@ -92,15 +99,19 @@ public sealed class TableCardPresenter: MonoBehaviour,IRoundPresentation
  }
  private void Show(RoundEvent roundEvent)
  {
+  PlayGesture(roundEvent);
   switch (roundEvent.Type)
   {
-  case RoundEventType.GameStarted:
+  case RoundEventType.RoundStarted:
    ClearTable();
+   break;
+  case RoundEventType.BetPlaced:
+   StackChips(roundEvent.SeatIndex,roundEvent.Amount);
    break;
   case RoundEventType.CardDealt:
    DealCard(roundEvent);
    break;
-  case RoundEventType.DealerCardRevealed:
+  case RoundEventType.HoleCardRevealed:
    RevealHoleCard(roundEvent.Card);
    break;
   case RoundEventType.HandSplit:
@@ -144,8 +155,49 @@ public sealed class TableCardPresenter: MonoBehaviour,IRoundPresentation
   // pool.
   _flying=null;
   _pool.ReturnAll();
+  _chips.ReturnAll();
   _cardsInHand.Clear();
   _holeCard=null;
+ }
+ /// <summary>
+ /// The bet is laid on the seat's bet box as chips, largest at the bottom.
+ /// </summary>
+ private void StackChips(int seatIndex,int amount)
+ {
+  if (seatIndex<0 || seatIndex>=_table.SeatCount)
+   return;
+  Transform box=_table.GetSeat(seatIndex).BetBox;
+  ChipDenominations.Split(amount,ChipDenominations.Default,_chipStack);
+  for (int i=0;i<_chipStack.Count;i++)
+  {
+   ChipView chip=_chips.Take();
+   chip.SetDenomination(_chipStack[i],ChipColor(_chipStack[i]));
+   chip.transform.SetPositionAndRotation(box.position+Vector3.up*(i*_chips.ChipHeight),box.rotation);
+  }
+ }
+ private static Color ChipColor(int denomination)
+ {
+  switch (denomination)
+  {
+  case 100: return Color.black;
+  case 25: return new Color(0.1f,0.6f,0.2f);
+  case 10: return new Color(0.1f,0.3f,0.9f);
+  case 5: return new Color(0.8f,0.1f,0.1f);
+  default: return Color.white;
+  }
+ }
+ /// <summary>
+ /// The figure on the seat plays the gesture of an action or a hand outcome.
+ /// </summary>
+ private void PlayGesture(RoundEvent roundEvent)
+ {
+  SeatGesture gesture=SeatAnimationMap.GetGesture(roundEvent);
+  if (gesture==SeatGesture.None || roundEvent.SeatIndex<0 || roundEvent.SeatIndex>=_table.SeatCount)
+   return;
+  Transform figure=_table.GetSeat(roundEvent.SeatIndex).transform.Find("Figure");
+  ISeatAvatar avatar=figure==null ? null : figure.GetComponentInChildren<ISeatAvatar>();
+  if (avatar!=null)
+   avatar.Play(gesture);
  }
  private void DealCard(RoundEvent roundEvent)
  {

@@ -157,10 +157,10 @@ namespace Blackjack.View.Table
                 seat.localRotation = TableLayout.GetSeatRotation(offset);
                 // Unlike PlaceSeats, this neither calls Build nor activates seats, so new hands or
                 // seats appear only after Rebuild.
-                _figures.Reposition(seat, instant: false);
+                _figures.Reposition(seat, isDealer: false);
             }
 
-            _figures.Reposition(_dealerAnchor, instant: true);
+            _figures.Reposition(_dealerAnchor, isDealer: true);
         }
 
         // Стол следит за рассадкой: сменилось число мест — перестраивается,

@@ -17,7 +17,10 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene> sceneUnloaded;
 
-        public static Scene GetActiveScene() => new Scene(World.ActiveScene);
+        // While an additive load's objects are built and wake, the scene active before it stays the active one.
+        private static SceneData activeDuringLoad;
+
+        public static Scene GetActiveScene() => new Scene(activeDuringLoad ?? World.ActiveScene);
 
         public static bool SetActiveScene(Scene scene)
         {
@@ -64,8 +67,9 @@ namespace UnityEngine.SceneManagement
             sceneUnloaded?.Invoke(new Scene(scene));
         }
 
-        // Asked-for loads are built now: the new scene is active while its builder runs, and stays
-        // active after a Single load, which unloads every other scene first.
+        // Asked-for loads are built now: new objects go into the new scene while its builder runs
+        // (GetActiveScene still gives the old one for an Additive load), and it stays active after a
+        // Single load, which unloads every other scene first.
         internal static void CompletePending()
         {
             var batch = loads.ToArray();
@@ -77,7 +81,9 @@ namespace UnityEngine.SceneManagement
                 SceneData previous = World.ActiveScene;
                 SceneData scene = World.NewScene(name);
                 World.ActiveScene = scene;
+                if (mode == LoadSceneMode.Additive) activeDuringLoad = previous;
                 buildable[name]();
+                activeDuringLoad = null;
                 if (mode == LoadSceneMode.Additive) World.ActiveScene = previous;
                 operation.Complete();
             }
@@ -88,6 +94,7 @@ namespace UnityEngine.SceneManagement
             buildable.Clear();
             loads.Clear();
             sceneUnloaded = null;
+            activeDuringLoad = null;
         }
     }
 }

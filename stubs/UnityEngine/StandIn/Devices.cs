@@ -10,6 +10,9 @@ namespace UnityEngine.StandIn
     {
         internal static readonly List<Key> keys = new List<Key>();
         internal static Vector2? click;
+        internal static Vector2? pointTo;
+        internal static Vector2? dragBy;
+        internal static float scroll;
 
         // What the OnGUI passes of this frame see: a mouse press and an Enter key.
         internal static Vector2? clicked;
@@ -21,6 +24,7 @@ namespace UnityEngine.StandIn
             Mouse mouse = Mouse.current;
             foreach (KeyControl k in keyboard.allKeys) k.Release();
             mouse.leftButton.Release();
+            mouse.rightButton.Release();
             keyCode = KeyCode.None;
             foreach (Key k in keys)
             {
@@ -30,6 +34,19 @@ namespace UnityEngine.StandIn
             }
             keys.Clear();
             mouse.delta.value = Vector2.zero;
+            mouse.scroll.value = new Vector2(0f, scroll);
+            scroll = 0f;
+            if (pointTo is Vector2 to)
+            {
+                mouse.delta.value = to - mouse.position.value;
+                mouse.position.value = to;
+            }
+            if (dragBy is Vector2 by)
+            {
+                mouse.delta.value = by;
+                mouse.rightButton.Press();
+            }
+            pointTo = dragBy = null;
             clicked = click;
             click = null;
             if (clicked is Vector2 point)
@@ -43,7 +60,8 @@ namespace UnityEngine.StandIn
         internal static void Clear()
         {
             keys.Clear();
-            click = clicked = null;
+            click = clicked = pointTo = dragBy = null;
+            scroll = 0f;
             keyCode = KeyCode.None;
             Keyboard.current = new Keyboard();
             Mouse.current = new Mouse();

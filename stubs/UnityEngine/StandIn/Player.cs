@@ -111,7 +111,7 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>Registers a scene that SceneManager can load by name; build makes its objects
-        /// (they go into the new scene, which is active while it runs).</summary>
+        /// (they go into the new scene).</summary>
         public static void AddScene(string name, Action build) => SceneManager.buildable[name] = build;
 
         /// <summary>Next frame: the control with this number, or the first drawn with this label,
@@ -132,5 +132,15 @@ namespace UnityEngine.StandIn
         /// Mouse.current.position, and the left button is pressed there (Event.current is a
         /// MouseDown at the same point, origin top left, in an OnGUI pass of its own).</summary>
         public static void Mouse(float x, float y) => Devices.click = new Vector2(x, y);
+
+        /// <summary>Next frame: the pointer moves to (x, y) in screen pixels, no button pressed.</summary>
+        public static void Point(float x, float y) => Devices.pointTo = new Vector2(x, y);
+
+        /// <summary>Next frame: the right button is held while the mouse moves by (dx, dy) pixels (the
+        /// pointer stays, as under a locked cursor); it is released the frame after.</summary>
+        public static void Drag(float dx, float dy) => Devices.dragBy = new Vector2(dx, dy);
+
+        /// <summary>Next frame: the wheel turns by this many notches (up positive).</summary>
+        public static void Scroll(float notches) => Devices.scroll = notches;
     }
 }

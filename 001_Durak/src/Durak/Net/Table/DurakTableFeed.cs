@@ -496,7 +496,7 @@ namespace Durak.Net.Table
                 ReceiveEvent(connection,
                     DurakEventFilter.ForViewer(gameEvent, ViewerSeatOf(connection)), false);
             }
-            if (gameEvent.Type == DurakEventType.RoundEnded)
+            if (gameEvent.Type == DurakEventType.GameEnded)
             {
                 Debug.Log($"DurakTableFeed (сервер): {DescribeServerGame()}", this);
             }
@@ -591,7 +591,7 @@ namespace Durak.Net.Table
                 LastMoveRejected = false;
             }
             ClientStateChanged?.Invoke();
-            if (gameEvent.Type == DurakEventType.RoundEnded)
+            if (gameEvent.Type == DurakEventType.GameEnded)
             {
                 Debug.Log(
                     $"DurakTableFeed (клиент, место {_clientState.Viewer}): {DescribeClientGame()}",

@@ -177,7 +177,7 @@ namespace Durak.Net.Table
 
             // Pairs are clickable only while the local player is defending, and only unbeaten
             // ones; the rest are drawn through DrawLabel, which never reports a click.
-            var defending = _feed.IsMyTurn && _feed.MyTurnPhase == GamePhase.Defend;
+            var defending = _feed.IsMyTurn && _feed.MyTurnPhase == GamePhase.Defense;
             for (var pair = 0; pair < _pairLabels.Count; pair++)
             {
                 var open  = !_feed.ClientState.Table[pair].IsBeaten;
@@ -230,7 +230,7 @@ namespace Durak.Net.Table
 
             GUILayout.Label(TimerLine(), RichLabel());
 
-            if (_feed.MyTurnPhase == GamePhase.Defend)
+            if (_feed.MyTurnPhase == GamePhase.Defense)
             {
                 // The toggle changes only what the next card click does, while the Take button
                 // sends its decision through Submit in the frame it is pressed.
@@ -258,7 +258,7 @@ namespace Durak.Net.Table
                 case GamePhase.ThrowIn:
                     Submit(true, DurakDecision.ThrowIn(new[] { card }));
                     return;
-                case GamePhase.Defend:
+                case GamePhase.Defense:
                     // In defence a card is sent only if transfer mode is on or an open pair is
                     // selected; with neither, pressed is false and the click does nothing. With
                     // transfer on, the selected pair is ignored.
@@ -395,7 +395,7 @@ namespace Durak.Net.Table
             switch (phase)
             {
                 case GamePhase.Attack:  return "ходите";
-                case GamePhase.Defend:  return "отбивайтесь";
+                case GamePhase.Defense:  return "отбивайтесь";
                 case GamePhase.ThrowIn: return "подкидывайте или пас";
                 // Phases without their own text show the enum name.
                 default:                return phase.ToString();

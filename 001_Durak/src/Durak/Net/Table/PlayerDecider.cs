@@ -110,10 +110,10 @@ namespace Durak.Net.Table
 
             // A submission is used up on the first poll, whether it is accepted or not.
             _hasSubmitted = false;
-            // A ConcludeOnMyOwn decision is accepted whatever version it carries, other kinds only
+            // A Take decision is accepted whatever version it carries, other kinds only
             // for the current version; all must still pass IsAllowed.
             if ((_submittedVersion == turn.Version ||
-                 decision.Kind == DecisionKind.ConcludeOnMyOwn) &&
+                 decision.Kind == DecisionKind.Take) &&
                 turn.IsAllowed(decision))
                 return true;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace FishNet.Serializing.Generated
 {
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public static class GeneratedComparers___Internal
+    public static partial class GeneratedComparers___Internal
     {
         /// <summary>
         /// No custom comparers are registered for these types.

@@ -20,16 +20,17 @@ namespace FishNet.Serializing.Generated
     [System.Diagnostics.CodeAnalysis.SuppressMessage("CodeQuality", "IDE1006")]
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 
-    public static class GeneratedReaders___Internal
+    public static partial class GeneratedReaders___Internal
     {
         /// <summary>
         /// Registers all GeneratedReaders methods and delegates.
         /// </summary>
         [RuntimeInitializeOnLoadMethod]
-        private static void InitializeOnce()
+        private static void InitializeDurakOnce()
         {
             GenericReader<Durak.Core.Game.DurakDecision>.SetRead(Durak.Net.Table.DurakDecisionSerializer.ReadDurakDecision);
             GenericReader<Durak.Core.Game.DurakEvent>.SetRead(Durak.Net.Table.DurakEventSerializer.ReadDurakEvent);
+            GenericReader<Durak.Core.Game.DurakSeatOptions>.SetRead(Durak.Net.Table.DurakSeatOptionsSerializer.ReadDurakSeatOptions);
             GenericReader<Durak.Core.Game.GamePhase>.SetRead(ReadGamePhase);
         }
         /// <summary>

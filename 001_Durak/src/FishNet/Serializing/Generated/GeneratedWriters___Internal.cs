@@ -19,18 +19,19 @@ namespace FishNet.Serializing.Generated
     [System.Diagnostics.CodeAnalysis.SuppressMessage("CodeQuality", "IDE0048")]
     [System.Diagnostics.CodeAnalysis.SuppressMessage("CodeQuality", "IDE1006")]
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public static class GeneratedWriters___Internal
+    public static partial class GeneratedWriters___Internal
     {
 /// <summary>
         /// Registers all GeneratedWriters methods and delegates.
         /// </summary>
         [RuntimeInitializeOnLoadMethod]
-        private static void InitializeOnce()
+        private static void InitializeDurakOnce()
         {
             // Decisions and events use custom serializers; the reader file must register the
             // matching read methods.
             GenericWriter<Durak.Core.Game.DurakDecision>.SetWrite(Durak.Net.Table.DurakDecisionSerializer.WriteDurakDecision);
             GenericWriter<Durak.Core.Game.DurakEvent>.SetWrite(Durak.Net.Table.DurakEventSerializer.WriteDurakEvent);
+            GenericWriter<Durak.Core.Game.DurakSeatOptions>.SetWrite(Durak.Net.Table.DurakSeatOptionsSerializer.WriteDurakSeatOptions);
             GenericWriter<Durak.Core.Game.GamePhase>.SetWrite(WriteGamePhase);
         }
 

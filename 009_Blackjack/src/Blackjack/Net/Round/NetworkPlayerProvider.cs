@@ -50,7 +50,7 @@ namespace Blackjack.Net.Round
             _hasPendingBet = false;
             _sitsOut = false;
             _isWaitingBet = false;
-            _insurance = InsuranceDecision.Pending;
+            _insurance = InsuranceDecision.NotReady;
             _isWaitingInsurance = false;
         }
 
@@ -84,7 +84,7 @@ namespace Blackjack.Net.Round
                 {
                     bet = new Bet(_pendingBet);
                     _isWaitingBet = false;
-                    return BetDecision.Bet;
+                    return BetDecision.Placed;
                 }
             }
 
@@ -94,7 +94,7 @@ namespace Blackjack.Net.Round
                 _betWaitStartedAt = Time.time;
             }
 
-            if (Time.time - _betWaitStartedAt < _timeoutSeconds) return BetDecision.Pending;
+            if (Time.time - _betWaitStartedAt < _timeoutSeconds) return BetDecision.NotReady;
 
             _isWaitingBet = false;
             return BetDecision.SitOut;
@@ -105,14 +105,14 @@ namespace Blackjack.Net.Round
 
         // Команда клиента: взял страховку или нет.
         public void SubmitInsurance(bool take) =>
-            _insurance = take ? InsuranceDecision.Insure : InsuranceDecision.Decline;
+            _insurance = take ? InsuranceDecision.Take : InsuranceDecision.Decline;
 
         public InsuranceDecision DecideInsurance(in TurnContext context)
         {
-            if (_insurance != InsuranceDecision.Pending)
+            if (_insurance != InsuranceDecision.NotReady)
             {
                 var decision = _insurance;
-                _insurance = InsuranceDecision.Pending;
+                _insurance = InsuranceDecision.NotReady;
                 _isWaitingInsurance = false;
                 return decision;
             }
@@ -123,7 +123,7 @@ namespace Blackjack.Net.Round
                 _insuranceWaitStartedAt = Time.time;
             }
 
-            if (Time.time - _insuranceWaitStartedAt < _timeoutSeconds) return InsuranceDecision.Pending;
+            if (Time.time - _insuranceWaitStartedAt < _timeoutSeconds) return InsuranceDecision.NotReady;
 
             _isWaitingInsurance = false;
             return InsuranceDecision.Decline;

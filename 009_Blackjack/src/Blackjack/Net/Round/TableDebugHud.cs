@@ -216,17 +216,17 @@ namespace Blackjack.Net.Round
                     ArmCountdown(e.SeatIndex);
                     _status = e.SeatIndex == LocalSeatIndex ? "ТВОЙ ХОД" : "думает " + who;
                     break;
-                case RoundEventType.TurnChosen:
+                case RoundEventType.PlayerActed:
                     // Any chosen action stops the turn countdown; the label tells only Stand apart
                     // from all the others.
                     _turnEndsAt = -1f;
                     _status = who + ": " + (e.Action == PlayerAction.Stand ? "пас" : "ещё карту");
                     break;
 
-                case RoundEventType.DealerRevealed:
+                case RoundEventType.HoleCardRevealed:
                     _status = "дилер вскрывает закрытую карту";
                     break;
-                case RoundEventType.Resolved:
+                case RoundEventType.HandSettled:
                     _status = $"{who}: {e.Outcome}";
                     break;
                 case RoundEventType.RoundEnded:
@@ -381,7 +381,7 @@ namespace Blackjack.Net.Round
             for (int seatIndex = 0; seatIndex < _table.SeatCount; seatIndex++)
             {
                 // Bots count as seated, so the start button is enabled for a table with bots only.
-                if (_table.GetSlot(seatIndex).Occupancy != SeatOccupancy.Free)
+                if (_table.GetSlot(seatIndex).Occupancy != SeatOccupancy.Empty)
                 {
                     return true;
                 }
@@ -522,7 +522,7 @@ namespace Blackjack.Net.Round
             switch (slot.Occupancy)
             {
                 case SeatOccupancy.Player:
-                    return isMine ? "ТЫ" : DescribePlayer(slot);
+                    return (isMine ? "ТЫ, " : "") + DescribePlayer(slot);
                 case SeatOccupancy.Bot:
                     return "бот";
                 default:

@@ -303,8 +303,8 @@ namespace Blackjack.Net.Round
 
                 // Gestures and outcomes are skipped because they only exist to be watched;
                 // replaying them would play old animations on the late joiner's screen.
-                if (roundEvent.Type == RoundEventType.DecisionSigned
-                    || roundEvent.Type == RoundEventType.HandResolved)
+                if (roundEvent.Type == RoundEventType.PlayerActed
+                    || roundEvent.Type == RoundEventType.HandSettled)
                 {
                     continue;
                 }
@@ -559,11 +559,10 @@ namespace Blackjack.Net.Round
             switch (shown.Type)
             {
                 case RoundEventType.CardDealt:
-                case RoundEventType.CardDrawn:
                     return _cardPauseSeconds;
-                case RoundEventType.DecisionSigned:
+                case RoundEventType.PlayerActed:
                     return _gesturePauseSeconds;
-                case RoundEventType.HandResolved:
+                case RoundEventType.HandSettled:
                     return _outcomePauseSeconds;
                 case RoundEventType.BetPlaced:
                     return _betPauseSeconds;
@@ -671,8 +670,8 @@ namespace Blackjack.Net.Round
             PlayerAction.Hit,
             PlayerAction.Stand,
             PlayerAction.Split,
-            PlayerAction.DoubleDown,
-            PlayerAction.Trade
+            PlayerAction.Double,
+            PlayerAction.Surrender
         };
 
         int GetAllowedActions(int seatIndex)

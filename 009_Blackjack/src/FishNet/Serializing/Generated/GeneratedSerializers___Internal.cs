@@ -3,15 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace FishNet.Serializing.Generated
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public static class GeneratedComparers___Internal
-    {
-        [RuntimeInitializeOnLoadMethod]
-        private static void InitializeOnce() { }
-    }
-
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public static class GeneratedWriters___Internal
+    public static partial class GeneratedWriters___Internal
     {
 
         [RuntimeInitializeOnLoadMethod]
@@ -31,8 +23,7 @@ namespace FishNet.Serializing.Generated
 
     }
 
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public static class GeneratedReaders___Internal
+    public static partial class GeneratedReaders___Internal
     {
 
         [RuntimeInitializeOnLoadMethod]
