@@ -2,7 +2,8 @@
  * The Blackjack table prefab, as the prefab asset would hold it: an inactive object the room host
  * clones for each Blackjack room (and TableSpawner in the stand-alone scene): the seats, the round,
  * the table view with its figures, cards and chips (placeholder art), the score labels, the seat
- * camera and the HUD with the placeholder font. Components come in the order their lookups need:
+ * camera, the HUD with the placeholder font, and the follower that keeps the table on the club's
+ * table spot. Components come in the order their lookups need:
  * each finds the ones before it.
  */
 using Blackjack.Net.Round;
@@ -11,6 +12,7 @@ using Blackjack.View.Chips;
 using Blackjack.View.Table;
 using FishNet.Object;
 using Platform.Net.Seats;
+using Platform.View;
 using Platform.View.Avatars;
 using Platform.View.Cards;
 using UnityEngine;
@@ -45,6 +47,7 @@ namespace ClubPlayer
             prefab.AddComponent<SeatScoreBoard>().Set("_font", Boot.Font);
             prefab.AddComponent<SeatCameraRig>();
             prefab.AddComponent<TableDebugHud>().Set("_font", Boot.Font);
+            prefab.AddComponent<TableSpotFollower>();
             return prefab;
         }
 

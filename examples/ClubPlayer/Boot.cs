@@ -1,8 +1,8 @@
 /*
  * The boot scene, built in code as the scene file would hold it: the object "NetworkManager" with
  * the transports, the transport router, the room host with the game catalog, the player's identity
- * and its HUDs; the object "Lobby" with the room registry, its HUD and the invite joiner; a main
- * camera.
+ * and its HUDs, the club scene's loader; the object "Lobby" with the room registry, its HUD and
+ * the invite joiner; a main camera with the fly camera. The scene "Club" is registered to load.
  * Objects are built inactive, their serialized fields set, then switched on, so each component
  * wakes with its fields in place as it does when the engine loads a scene.
  */
@@ -50,6 +50,8 @@ namespace ClubPlayer
             managerObject.AddComponent<IdentityHud>().Set("_font", Font);
             managerObject.AddComponent<FrameRateHud>();
             managerObject.SetActive(true);
+            ClubScene.Register();
+            ClubScene.AddTo(managerObject, camera.GetComponent<Camera>());
 
             var lobby = new GameObject("Lobby");
             lobby.SetActive(false);

@@ -81,7 +81,17 @@ namespace ClubPlayer
                     Player.Set(int.Parse(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture));
                     break;
                 case "key":
-                    Player.Key(Enum.Parse<Key>(words[1], true));
+                    foreach (string key in words[1].Split('+'))
+                        Player.Key(Enum.Parse<Key>(key, true));
+                    break;
+                case "point":
+                    Player.Point(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                    break;
+                case "look":
+                    Player.Drag(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                    break;
+                case "scroll":
+                    Player.Scroll(float.Parse(words[1], CultureInfo.InvariantCulture));
                     break;
                 case "mouse":
                     Player.Mouse(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));

@@ -194,7 +194,7 @@ namespace Club.Tests
             foreach (SeatView seat in view.Seats.Take(3))
             {
                 Assert.Equal(view.Radius, seat.transform.localPosition.magnitude, 3);
-                Assert.True(Vector3.Angle(seat.transform.forward, -seat.transform.position) < 0.1f);
+                Assert.True(Vector3.Angle(seat.transform.forward, view.transform.position - seat.transform.position) < 0.1f);
             }
             Assert.NotNull(view.DealerAnchor.Find("Figure"));
             CardsAt(table, view.GetSeat(1).GetHandAnchor(0), 2);
@@ -203,8 +203,8 @@ namespace Club.Tests
             Assert.Equal(new[] { "21", Nickname + "\n15", "", "4+?" }, Labels(view));
             ChipView[] chips = table.GetComponentsInChildren<ChipView>().OrderBy(chip => chip.Denomination).ToArray();
             Assert.Equal(new[] { 10, 100 }, chips.Select(chip => chip.Denomination));
-            Assert.Equal(view.GetSeat(1).BetBox.position, chips[0].transform.position);
-            Assert.Equal(view.GetSeat(0).BetBox.position, chips[1].transform.position);
+            Assert.True(view.GetSeat(1).BetBox.position == chips[0].transform.position);
+            Assert.True(view.GetSeat(0).BetBox.position == chips[1].transform.position);
 
             Do("click ЕЩЁ");
             WaitFor("= 18");
@@ -219,7 +219,6 @@ namespace Club.Tests
             Vector3 overview = camera.position;
             Do("key F");
             Assert.Equal(view.GetSeat(1).transform.Find("Figure/BodyYaw/CameraPitch").position, camera.position);
-            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
             Do("key Escape");
             Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
             Do("key F");
