@@ -31,7 +31,7 @@ namespace Durak.View.Table
         /// <summary>A play, a defence, a transfer or a throw-in.</summary>
         public const float PlayHold = 0.35f;
 
-        /// <summary>Taking the cards or passing.</summary>
+        /// <summary>Taking the cards or beating them off.</summary>
         public const float CollectHold = 0.45f;
 
         private readonly Queue<Item> _pending = new Queue<Item>();

@@ -1,7 +1,7 @@
 /*
  * The start: builds the boot scene, runs frames and reads one command a line from standard input,
  * printing the screen after each (see the README for the commands).
- *   dotnet run --project examples/ClubPlayer [-- [blackjack] [--url ADDRESS] [--no-server]]
+ *   dotnet run --project examples/ClubPlayer [-- [blackjack | sandbox] [--url ADDRESS] [--no-server]]
  */
 using System;
 using System.Globalization;
@@ -36,6 +36,8 @@ namespace ClubPlayer
 
             if (scene == "blackjack")
                 BlackjackScene.Build();
+            else if (scene == "sandbox")
+                SandboxScene.Build();
             else
                 Boot.BuildScene(startServer);
             Run(SettleTime);

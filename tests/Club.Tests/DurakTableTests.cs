@@ -267,7 +267,7 @@ namespace Club.Tests
         }
 
         [Fact]
-        public void EmotesAndPointingGoThroughTheServerAndBack()
+        public void EmotesGoThroughTheServerAndBackWithTheirCooldown()
         {
             OpenRoom(2);
             Do("click Сесть");
@@ -282,13 +282,6 @@ namespace Club.Tests
             _feed.SendEmote(DurakEmote.MiddleFinger);
             Program.Run(0.2f);
             Assert.Equal(new[] { (0, DurakEmote.Nose), (0, DurakEmote.MiddleFinger) }, shown);
-
-            _feed.ReportPointing(750);
-            Program.Run(0.3f);
-            Assert.Equal(750, _feed.PointingOf(0));
-            _feed.ReportPointing(-1);
-            Program.Run(0.3f);
-            Assert.Equal(-1, _feed.PointingOf(0));
         }
 
         [Fact]

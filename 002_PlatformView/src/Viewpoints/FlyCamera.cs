@@ -36,6 +36,7 @@ namespace Platform.View.Viewpoints
 
         private float _yaw;
         private float _pitch;
+        private bool _lockedCursor;
 
         private void OnEnable()
         {
@@ -96,6 +97,7 @@ namespace Platform.View.Viewpoints
             // уходу правой кнопки — или выключении объекта — он возвращается.
             Cursor.lockState = CursorLockMode.Locked;
             Cursor.visible = false;
+            _lockedCursor = true;
 
             Vector2 delta = Mouse.current.delta.ReadValue();
             _yaw += delta.x * _sensitivity;
@@ -121,12 +123,13 @@ namespace Platform.View.Viewpoints
         private static float ReadAxis(KeyControl positive, KeyControl negative)
             => (positive.isPressed ? 1f : 0f) - (negative.isPressed ? 1f : 0f);
 
-        private static void ReleaseCursor()
+        private void ReleaseCursor()
         {
-            // The cursor is touched only when it is locked, so a cursor that ClubViewpoints or the
-            // UI set to free is left alone.
-            if (Cursor.lockState == CursorLockMode.Locked)
+            // The cursor is touched only when this locked it, so a cursor that ClubViewpoints or the
+            // UI set to free, or that a table's look mode locked, is left alone.
+            if (_lockedCursor)
             {
+                _lockedCursor = false;
                 Cursor.lockState = CursorLockMode.None;
                 Cursor.visible = true;
             }
