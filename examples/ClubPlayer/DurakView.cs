@@ -120,7 +120,7 @@ namespace ClubPlayer
         }
 
         /// <summary>EyeBlink's serialized lid pairs: one pair, of a struct private to EyeBlink.</summary>
-        private static Array Lids(Transform upper, Transform lower)
+        internal static Array Lids(Transform upper, Transform lower)
         {
             Type pairType = typeof(EyeBlink).GetNestedType("LidPair", BindingFlags.NonPublic);
             object pair = Activator.CreateInstance(pairType);

@@ -5,8 +5,6 @@
  * centre; the main camera and an inset camera, each with ReachStandCamera; the object "Stand" with
  * ReachStand and its panel. The table's centre is the world origin at the height of the cloth.
  */
-using System;
-using System.Reflection;
 using Durak.Sandbox;
 using Platform.View.Avatars;
 using Platform.View.Cards;
@@ -55,8 +53,8 @@ namespace ClubPlayer
             EyeBlink blink = figure.AddComponent<EyeBlink>()
                 .Set("_leftEye", Bone("Eye_L", head, -0.03f, 1.23f, 0.09f))
                 .Set("_rightEye", Bone("Eye_R", head, 0.03f, 1.23f, 0.09f))
-                .Set("_leftLids", Lids(Bone("UpperLid_L", head, -0.03f, 1.24f, 0.1f), Bone("LowerLid_L", head, -0.03f, 1.22f, 0.1f)))
-                .Set("_rightLids", Lids(Bone("UpperLid_R", head, 0.03f, 1.24f, 0.1f), Bone("LowerLid_R", head, 0.03f, 1.22f, 0.1f)));
+                .Set("_leftLids", DurakView.Lids(Bone("UpperLid_L", head, -0.03f, 1.24f, 0.1f), Bone("LowerLid_L", head, -0.03f, 1.22f, 0.1f)))
+                .Set("_rightLids", DurakView.Lids(Bone("UpperLid_R", head, 0.03f, 1.24f, 0.1f), Bone("LowerLid_R", head, 0.03f, 1.22f, 0.1f)));
             figure.SetActive(true);
 
             var pool = new GameObject("CardPool");
@@ -84,18 +82,6 @@ namespace ClubPlayer
             bone.SetParent(parent, false);
             bone.position = Seat + new Vector3(x, y, z);
             return bone;
-        }
-
-        /// <summary>EyeBlink's serialized lid pairs: one pair, of a struct private to EyeBlink.</summary>
-        private static Array Lids(Transform upper, Transform lower)
-        {
-            Type pairType = typeof(EyeBlink).GetNestedType("LidPair", BindingFlags.NonPublic);
-            object pair = Activator.CreateInstance(pairType);
-            pairType.GetField("Upper").SetValue(pair, upper);
-            pairType.GetField("Lower").SetValue(pair, lower);
-            Array lids = Array.CreateInstance(pairType, 1);
-            lids.SetValue(pair, 0);
-            return lids;
         }
 
         /// <summary>The card prefab: an inactive placeholder the pool clones.</summary>
