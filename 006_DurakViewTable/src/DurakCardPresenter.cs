@@ -119,7 +119,7 @@ namespace Durak.View.Table
         /// </summary>
         private CardView _drawn;
         /// <summary>
-        /// Becomes true at the JustDealt event; until then draws are placed without the take arm,
+        /// Becomes true at the FirstAttackerChosen event; until then draws are placed without the take arm,
         /// so the first deal goes without a hand.
         /// </summary>
         private bool _dealt;
@@ -396,7 +396,7 @@ namespace Durak.View.Table
             _shown.Apply(gameEvent);
             Relayout(animate);
             _takes.EndPrepare();
-            // Set after PrepareTake, so the JustDealt event itself and every draw before it go
+            // Set after PrepareTake, so the FirstAttackerChosen event itself and every draw before it go
             // without the take arm.
             _dealt |= gameEvent.Type == DurakEventType.FirstAttackerChosen;
 
