@@ -58,9 +58,8 @@ namespace Club.Tests
             Assert.Equal((code.ToString(), "durak", 4, 1, "deck=Full52;trump=Single;throwin=Neighbors;transfer=true"),
                 (room.Code, room.Game, room.SeatCount, room.PlayerCount, room.Options));
             TableNetwork table = TableOf(code);
-            var seats = Enumerable.Range(0, table.SeatCount).Select(table.GetOccupancy).ToList();
-            Assert.Contains(SeatOccupancy.Bot, seats);
-            Assert.DoesNotContain(SeatOccupancy.Player, seats);
+            Assert.Equal(new[] { SeatOccupancy.Bot, SeatOccupancy.Bot, SeatOccupancy.Bot, SeatOccupancy.Empty },
+                Enumerable.Range(0, table.SeatCount).Select(table.GetOccupancy));
         }
 
         [Fact]
