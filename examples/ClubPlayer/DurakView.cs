@@ -65,6 +65,7 @@ namespace ClubPlayer
             {
                 name = "Seated",
                 layers = new[] { "Base Layer", "Reach" },
+                defaultState = "Idle",
                 animationClips = new[]
                 {
                     new AnimationClip { name = "Xod", length = 1.2f },

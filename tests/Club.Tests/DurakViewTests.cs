@@ -195,6 +195,8 @@ namespace Club.Tests
             Pose overTable = new Pose(camera.position, camera.rotation);
             Vector3 centre = _table.GetComponent<DurakTableView>().TableCenter;
             Assert.True(Vector3.Angle(camera.forward, centre - camera.position) < 1f);
+            // Idle figures lay the left hand on the table.
+            Assert.Equal(1f, _figures.FigureAt(2).Find("RestRig").GetComponent<UnityEngine.Animations.Rigging.Rig>().weight);
 
             screen = Do("click Место 1");
             Transform eyes = _figures.FigureAt(1).Find("BodyYaw/CameraPitch");

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Unity engine: Animator and its controller as inert value stores. Nothing is
  * animated: parameters, triggers, layer weights and the current state of each layer are kept as
- * set and read back. A controller's layers and clips (name and length) are lists the start sets.
+ * set and read back. A controller's layers and clips (name and length) are lists the start sets;
+ * each layer starts in the controller's default state until Play switches it.
  */
 using System.Collections.Generic;
 
@@ -53,7 +54,12 @@ namespace UnityEngine
         public bool IsInTransition(int layerIndex) => false;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-            => new AnimatorStateInfo { shortNameHash = _states.TryGetValue(layerIndex, out int hash) ? hash : 0 };
+            => new AnimatorStateInfo
+            {
+                shortNameHash = _states.TryGetValue(layerIndex, out int hash) ? hash
+                    : runtimeAnimatorController != null && runtimeAnimatorController.defaultState != null
+                        ? StringToHash(runtimeAnimatorController.defaultState) : 0,
+            };
     }
 
     public struct AnimatorStateInfo
@@ -66,6 +72,8 @@ namespace UnityEngine
         /// <summary>Layer names in index order, the base layer first.</summary>
         public string[] layers = new string[0];
         public AnimationClip[] animationClips = new AnimationClip[0];
+        /// <summary>The state every layer is in before Play.</summary>
+        public string defaultState;
     }
 
     public class AnimationClip : Object
