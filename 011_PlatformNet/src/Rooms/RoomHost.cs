@@ -31,7 +31,6 @@ namespace Platform.Net
         private readonly Dictionary<NetworkConnection, Room> _roomOf = new Dictionary<NetworkConnection, Room>();
         private readonly IRandomSource _random = SeededRandom.CreateUnpredictable();
         private NetworkManager _manager;
-        private Scene _lobby;
 
         public event Action RoomsChanged;
         public event Action<NetworkConnection, RoomCode> PlayerRoomChanged;
@@ -58,8 +57,11 @@ namespace Platform.Net
             _manager.ServerManager.OnRemoteConnectionState -= OnRemoteConnectionState;
         }
 
-        /// <summary>The scene of the lobby, which every client keeps observing.</summary>
-        public void UseLobby(Scene lobby) => _lobby = lobby;
+        /// <summary>The scene of the lobby. Every client observes it from connecting on and keeps it
+        /// while in a room, so the host has nothing to do with it.</summary>
+        public void UseLobby(Scene lobby)
+        {
+        }
 
         public bool TryOpenRoom(RoomSettings settings, out RoomCode code, out RoomProblem problem)
         {
@@ -186,11 +188,9 @@ namespace Platform.Net
                 room.Session.SessionEnded -= room.Ended;
             foreach (NetworkConnection player in room.Players.ToArray())
                 Leave(player, room, true);
+            // Despawning an instantiated table also destroys it.
             if (room.Table != null)
-            {
                 _manager.ServerManager.Despawn(room.Table);
-                Destroy(room.Table);
-            }
 
             SceneManager.UnloadSceneAsync(room.Scene);
             RoomsChanged?.Invoke();
