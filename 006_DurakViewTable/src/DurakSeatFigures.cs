@@ -89,7 +89,7 @@ namespace Durak.View.Table
         }
 
         /// <summary>
-        /// Рука места, готовая тянуться к столу; <c>null</c> — такого места или руки нет.
+        /// Рука места, готовая тянуться к столу; <c>null</c> — такого места или руки нет или персонаж скрыт.
         /// </summary>
         public SeatReach? ReachAt(int seat)
         {

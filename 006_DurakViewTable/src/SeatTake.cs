@@ -167,6 +167,8 @@ namespace Durak.View.Table
 
         public void Tick(float deltaTime)
         {
+            // An arm whose figure was hidden mid-take never moves again, so it lets its cards go.
+            if (IsBusy && !_arm.IsReady) { ReleaseCards(); Cancel(); return; }
             _phaseTime += deltaTime;
             switch (_phase)
             {

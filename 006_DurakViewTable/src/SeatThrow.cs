@@ -135,6 +135,8 @@ namespace Durak.View.Table
 
         public void Tick(float deltaTime)
         {
+            // An arm whose figure was hidden mid-throw never moves again, so it lets its cards go.
+            if (IsBusy && !_arm.IsReady) { ReleaseCards(); Cancel(); return; }
             _phaseTime += deltaTime;
             switch (_phase)
             {

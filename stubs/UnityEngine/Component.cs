@@ -30,7 +30,7 @@ namespace UnityEngine
             }
         }
 
-        internal bool isActiveAndEnabled => enabledFlag && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => enabledFlag && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

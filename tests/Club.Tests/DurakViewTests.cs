@@ -20,6 +20,7 @@ using Durak.View.Table;
 using FishNet.Managing;
 using Platform.Cards;
 using Platform.Core.Rooms;
+using Platform.Core.Seats;
 using Platform.Net;
 using Platform.Runtime.Rooms;
 using Platform.View.Avatars;
@@ -49,14 +50,14 @@ namespace Club.Tests
             DurakEventType.TakeDeclared, DurakEventType.ThrownIn, DurakEventType.Passed,
         };
 
-        /// <summary>Opens a Durak room of bots (all seats) from the lobby HUD.</summary>
-        private string OpenRoom(int seats)
+        /// <summary>Opens a Durak room from the lobby HUD, with bots at all seats unless fewer are given.</summary>
+        private string OpenRoom(int seats, int? bots = null)
         {
             _manager = Start();
 
             Do("click Дурак");
             Do("set 13 " + seats);
-            Do("set 14 " + seats);
+            Do("set 14 " + (bots ?? seats));
             string screen = Do("click Создать комнату");
             var registry = _manager.gameObject.scene.GetRootGameObjects().First(root => root.name == "Lobby").GetComponent<RoomRegistry>();
             _table = SceneManager.GetSceneByName("Room " + registry.CurrentRoom).GetRootGameObjects().Single();
@@ -327,6 +328,34 @@ namespace Club.Tests
             Assert.Matches(@"Вы — дурак|Дурак — бот \(место 1\)\nВышли: 1\. вы|Ничья — дурака нет", Player.Screen);
             Assert.Equal(new[] { "0 takes", "0 throws", "1 takes", "1 throws" }, carried.OrderBy(how => how));
             Assert.Equal(new[] { "attack by keys", "defend the picked pair", "pass", "take", "throw in by a click", "transfer" }, done.OrderBy(how => how));
+        }
+
+        [Fact]
+        public void AFreeSeatGoingOutLeavesTheTableFollowingTheGameToItsGameOverPanel()
+        {
+            // A free seat is played by a bot; one that goes out before the end hides its figure
+            // while its last throw is still to be shown.
+            OpenRoom(4, bots: 1);
+            Do("click Место 3");
+            var seating = _table.GetComponent<ITableSeating>();
+            bool freeSeatOut = false;
+            _feed.ClientStateChanged += () =>
+                freeSeatOut |= !State.IsFinished && State.OutSeats.Any(seat => seating.GetOccupancy(seat) == SeatOccupancy.Empty);
+            while (true)
+            {
+                Assert.True(RunUntil(() => MyTurnShown() || State.IsFinished, 120f));
+                if (!State.IsFinished)
+                {
+                    PlayOn();
+                    continue;
+                }
+                Assert.True(RunUntil(() => _cards.IsIdle, 10f));
+                Assert.Contains($"в колоде {State.DeckRemaining}", Player.Screen);
+                Assert.Matches(@"Вы — дурак|Дурак — бот|Ничья — дурака нет", Player.Screen);
+                if (freeSeatOut)
+                    break;
+                Assert.True(RunUntil(() => !State.IsFinished, 30f));
+            }
         }
 
         /// <summary>The local turn played plainly: the first card that attacks, take, pass.</summary>

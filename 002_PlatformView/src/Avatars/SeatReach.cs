@@ -71,9 +71,9 @@ namespace Platform.View.Avatars {
 
         /// <summary>
         /// _lean is created only when Awake's checks pass, so members that use _lean or _rig are
-        /// meant for when this is true.
+        /// meant for when this is true; a hidden figure gets no Update, so its arm is not ready.
         /// </summary>
-        public bool IsReady => _lean != null && enabled;
+        public bool IsReady => _lean != null && isActiveAndEnabled;
         public float LeanDegrees => _lean.Degrees;
         public Transform Wrist => _wrist;
         /// <summary>
