@@ -325,7 +325,7 @@ namespace Club.Tests
             Assert.True(State.IsFinished);
             Assert.True(RunUntil(() => _cards.IsIdle, 10f));
             AssertCardsInPlace();
-            Assert.Matches(@"Вы — дурак|Дурак — бот \(место 1\)\nВышли: 1\. вы|Ничья — дурака нет", Player.Screen);
+            Assert.Matches(@"Вы — дурак|Дурак — бот \(место 1\)\nВышли:\s1\.\sвы|Ничья — дурака нет", Player.Screen);
             Assert.Equal(new[] { "0 takes", "0 throws", "1 takes", "1 throws" }, carried.OrderBy(how => how));
             Assert.Equal(new[] { "attack by keys", "defend the picked pair", "pass", "take", "throw in by a click", "transfer" }, done.OrderBy(how => how));
         }
