@@ -164,7 +164,10 @@ namespace Club.Tests
             Assert.Equal(3 + 8 + 6, Root("CardPool").GetComponent<CardPool>().TakenCount);
             Assert.DoesNotContain(Cards, card => card.transform.position == DurakCardLayout.PairDefense(0, 3, TableHeight).position);
 
+            // A blink of its own may be under way; once one ends, the next waits at least 2 s.
             Transform lid = Bone("Head/UpperLid_L");
+            Player.Click("Моргнуть");
+            Program.Run(Program.SettleTime);
             Vector3 open = lid.localPosition;
             Player.Click("Моргнуть");
             Program.Run(2 * Program.FrameTime);
