@@ -217,6 +217,24 @@ namespace Club.Tests
             Assert.Equal(8, game.HandOf(1).Count);
             Assert.Equal((2, 3), (game.CurrentBout.Attacker, game.CurrentBout.Defender));
 
+            // Only the first thrower in order who can add a card must answer: seat 2 attacked,
+            // so seat 1 waits for its pass before it may pass too.
+            var three = Scripted(3);
+            var ordered = Stacked(new DurakRules(), three, new[]
+            {
+                new[] { C(Rank.Eight, Suit.Clubs), C(Rank.Nine, Suit.Clubs), C(Rank.Ten, Suit.Clubs), C(Rank.Jack, Suit.Clubs), C(Rank.Queen, Suit.Clubs), C(Rank.King, Suit.Clubs) },
+                new[] { C(Rank.Seven, Suit.Diamonds), C(Rank.Eight, Suit.Diamonds), C(Rank.Nine, Suit.Diamonds), C(Rank.Ten, Suit.Diamonds), C(Rank.Jack, Suit.Diamonds), C(Rank.Queen, Suit.Diamonds) },
+                new[] { C(Rank.Six, Suit.Hearts), C(Rank.Seven, Suit.Clubs), C(Rank.Seven, Suit.Spades), C(Rank.Eight, Suit.Spades), C(Rank.Nine, Suit.Spades), C(Rank.Ten, Suit.Spades) },
+            }, C(Rank.King, Suit.Diamonds), C(Rank.Ace, Suit.Hearts));
+            Play(ordered, three, 2, DurakDecision.Attack(C(Rank.Seven, Suit.Clubs)));
+            Play(ordered, three, 0, DurakDecision.Take());
+            Assert.Equal((GamePhase.ThrowIn, 2), (ordered.Phase, ordered.AwaitingSeat));
+            Assert.True(ordered.MayThrowIn(1));
+            Assert.False(ordered.IsRequired(1));
+            Assert.False(ordered.IsLegal(1, DurakDecision.Pass()));
+            Play(ordered, three, 2, DurakDecision.Pass());
+            Assert.True(ordered.IsLegal(1, DurakDecision.Pass()));
+
             // The table never holds more attack cards than the defender held.
             var bout = new Bout(0, 1, 2, 6, Suit.Hearts, false);
             bout.Attack(new[] { C(Rank.Eight, Suit.Clubs) });

@@ -129,7 +129,7 @@ public sealed class DurakGame
     {
         GamePhase.Attack => seat == CurrentBout!.Attacker,
         GamePhase.Defense => seat == CurrentBout!.Defender,
-        GamePhase.ThrowIn => _throwers.Contains(seat) && !_passed[seat] && CanThrowAnything(seat),
+        GamePhase.ThrowIn => seat == FirstRequiredThrower(),
         _ => false,
     };
 
