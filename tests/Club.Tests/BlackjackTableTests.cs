@@ -223,6 +223,18 @@ namespace Club.Tests
             Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
             Do("key F");
             Assert.Equal(overview, camera.position);
+
+            // A dealer's natural is revealed while its hole card still flies (a flight longer
+            // than the card pause); it lands face up.
+            table.GetComponent<TableCardPresenter>().Set("_flightSeconds", 1f);
+            Stack(table, 10, 10, 10, 9, 9, 1);
+            Do("click НАЧАТЬ РАЗДАЧУ");
+            WaitFor(">>> ТВОЯ СТАВКА");
+            Do("click СТАВИТЬ 10");
+            WaitFor("Раздача окончена");
+            Program.Run(1f);
+            Assert.All(table.GetComponentsInChildren<CardView>().Where(card => Vector3.Distance(card.transform.position, view.DealerAnchor.position) < 0.1f),
+                card => Assert.True(Vector3.Angle(view.DealerAnchor.rotation * Vector3.up, card.transform.rotation * Vector3.up) < 0.1f));
         }
 
         private static void CardsAt(GameObject table, Transform anchor, int count) =>

@@ -232,6 +232,12 @@ namespace Blackjack.View.Table
 
             _holeCard.SetCard(card.Rank, card.Suit);
             _holeCard.transform.rotation = _table.DealerAnchor.rotation;
+            // A hole card still in flight lands face up too.
+            if (_flying == _holeCard)
+            {
+                _flightRotation = _table.DealerAnchor.rotation;
+            }
+
             _holeCard = null;
         }
 

@@ -222,6 +222,9 @@ public sealed class TableCardPresenter: MonoBehaviour,IRoundPresentation
    return;
   _holeCard.SetCard(card.Rank,card.Suit);
   _holeCard.transform.rotation=_table.DealerAnchor.rotation;
+  // A hole card still in flight lands face up too.
+  if (_flying==_holeCard)
+   _flightRotation=_table.DealerAnchor.rotation;
   _holeCard=null;
  }
  private void StartFlight(CardView view,Transform anchor,int slot,Quaternion rotation)
