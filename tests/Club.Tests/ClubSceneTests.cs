@@ -74,14 +74,24 @@ namespace Club.Tests
         [Fact]
         public void ALobbyRequestEndsTheTour()
         {
-            StartClub();
+            NetworkManager manager = StartClub();
             Pose free = CameraPose;
+            var optics = (Camera.main.fieldOfView, Camera.main.nearClipPlane);
             Do("key Digit1");
 
             Do("click Создать комнату");
 
             Assert.Equal(free.position, Camera.main.transform.position);
             Assert.Contains("Ты в комнате", Player.Screen);
+
+            // A room whose scene unloads under a view point (the connection lost) gives the camera
+            // its pose back; leaving the point then restores the camera's own optics too.
+            Do("key Digit1");
+            manager.ClientManager.StopConnection();
+            Program.Run(Program.SettleTime);
+            Do("key Digit0");
+            Assert.Equal(free.position, Camera.main.transform.position);
+            Assert.Equal(optics, (Camera.main.fieldOfView, Camera.main.nearClipPlane));
         }
 
         [Fact]

@@ -335,12 +335,13 @@ namespace Platform.View.Avatars {
 
         private float ClipLength(string clipName) {
             // Clips are looked up by state name, so each clip must share its state's name; a
-            // missing clip throws from Awake.
+            // missing clip turns the reach off, as a missing part does, and throws from Awake.
             foreach (AnimationClip clip in _animator.runtimeAnimatorController.animationClips) {
                 if (clip.name == clipName) {
                     return clip.length;
                 }
             }
+            enabled = false;
             throw new MissingReferenceException("SeatReach: в контроллере нет клипа " + clipName + ".");
         }
 

@@ -216,10 +216,24 @@ namespace Platform.View.Viewpoints
 
         private void OnSceneUnloaded(Scene scene)
         {
-            // Камера пережила смену сцены: её состояние запоминают заново.
+            // Камера пережила смену сцены: заново запоминают то, что ей вернула выгруженная
+            // сцена, а не то, что задал ракурс.
             if (IsActive && _camera != null)
             {
-                SaveCameraState();
+                if (_camera.transform.position != _point.position)
+                {
+                    _savedPose = new Pose(_camera.transform.position, _camera.transform.rotation);
+                }
+
+                if (_camera.fieldOfView != _fieldOfView)
+                {
+                    _savedFieldOfView = _camera.fieldOfView;
+                }
+
+                if (_camera.nearClipPlane != _nearClip)
+                {
+                    _savedNearClip = _camera.nearClipPlane;
+                }
             }
         }
     }

@@ -239,13 +239,28 @@ namespace Platform.View.Viewpoints
         }
 
         /// <summary>
-        /// При выгрузке сцены, пока ракурс включён, снимок состояния камеры обновляется.
+        /// При выгрузке сцены, пока ракурс включён, снимок состояния камеры обновляется тем, что
+        /// вернули камере компоненты выгруженной сцены; то, что камере задал ракурс, в снимок не
+        /// попадает.
         /// </summary>
         private void OnSceneUnloaded(Scene scene)
         {
             if (IsActive && _camera != null)
             {
-                SaveCameraState();
+                if (_camera.transform.position != _point.position)
+                {
+                    _savedPose = new Pose(_camera.transform.position, _camera.transform.rotation);
+                }
+
+                if (_camera.fieldOfView != _fieldOfView)
+                {
+                    _savedFieldOfView = _camera.fieldOfView;
+                }
+
+                if (_camera.nearClipPlane != _nearClip)
+                {
+                    _savedNearClip = _camera.nearClipPlane;
+                }
             }
         }
     }
