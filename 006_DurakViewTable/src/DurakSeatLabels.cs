@@ -40,6 +40,8 @@ namespace Durak.View.Table
             _table!.LayoutChanged += Rebuild;
             _source!.ClientStateChanged += Rebuild;
             _seating!.SeatsChanged += Rebuild;
+            // Changes missed while disabled are caught up at once.
+            Rebuild();
         }
 
         private void OnDisable()

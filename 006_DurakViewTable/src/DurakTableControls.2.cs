@@ -42,6 +42,7 @@ namespace Durak.View.Table
         private bool _wasMyTurn;
         private bool _fontReported;
         private int _shownSeconds = -1;
+        private GamePhase _shownPhase;
         private string _timerLine = string.Empty;
         private string _trumpBadge = string.Empty;
 
@@ -350,11 +351,12 @@ namespace Durak.View.Table
 
         private string TimerLine()
         {
-            // The line is rebuilt only when the displayed second changes.
+            // The line is rebuilt only when the displayed second or the phase changes.
             int seconds = Mathf.Max(0, Mathf.CeilToInt((float)(_moves.MyTurnEndsAt - Time.unscaledTimeAsDouble)));
-            if (seconds != _shownSeconds)
+            if (seconds != _shownSeconds || _moves.MyTurnPhase != _shownPhase)
             {
                 _shownSeconds = seconds;
+                _shownPhase = _moves.MyTurnPhase;
                 // Bold needs the rich-text label style built in ApplyStyle.
                 _timerLine = $"<b>Ваш ход — {PhaseWord(_moves.MyTurnPhase)}: {seconds} с</b>";
             }

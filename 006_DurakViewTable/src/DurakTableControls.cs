@@ -59,6 +59,7 @@ namespace Durak.View.Table
         /// the first build.
         /// </summary>
         private int _shownSeconds = -1;
+        private GamePhase _shownPhase;
         private string _timerLine = string.Empty;
         private string _trumpBadge = string.Empty;
         private bool _fontReported;
@@ -491,10 +492,12 @@ namespace Durak.View.Table
             // after the deadline it shows 0. Unscaled time keeps the countdown running regardless
             // of Time.timeScale.
             int seconds = Mathf.Max(0, Mathf.CeilToInt((float)(_moves.MyTurnEndsAt - Time.unscaledTimeAsDouble)));
-            // The string is rebuilt only when the number changes, not on every OnGUI event.
-            if (seconds != _shownSeconds)
+            // The string is rebuilt only when the number or the phase changes, not on every OnGUI
+            // event.
+            if (seconds != _shownSeconds || _moves.MyTurnPhase != _shownPhase)
             {
                 _shownSeconds = seconds;
+                _shownPhase = _moves.MyTurnPhase;
                 _timerLine = $"<b>Ваш ход — {PhaseWord(_moves.MyTurnPhase)}: {seconds} с</b>";
             }
             return _timerLine;

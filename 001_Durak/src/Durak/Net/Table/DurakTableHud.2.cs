@@ -40,6 +40,7 @@ namespace Durak.Net.Table
         int _selectedPair=-1;
         ///<summary>Последнее целое количество секунд до конца хода — строку пересчитывают только когда оно меняется.</summary>
         int _shownSeconds=-1;
+        GamePhase _shownPhase;
         string _timerLine=string.Empty;
 
         void Awake()
@@ -221,17 +222,18 @@ namespace Durak.Net.Table
             if(pressed)_table.SubmitDecision(decision);
         }
 
-        ///<summary>Строка пересчитывается только когда секунда сменилась.</summary>
+        ///<summary>Строка пересчитывается только когда сменились секунда или фаза.</summary>
         string TimerLine()
         {
             // Rounding up keeps the display from showing 0 while time remains, and negatives are
             // clamped to 0. For example, 4.2 seconds left shows as 5.
             var remaining=Mathf.Max(0,Mathf.CeilToInt((float)(_feed.MyTurnEndsAt-Time.unscaledTimeAsDouble)));
-            // The string is rebuilt only when the whole second changes, which avoids building a
-            // new string on every OnGUI call.
-            if(remaining!=_shownSeconds)
+            // The string is rebuilt only when the whole second or the phase changes, which avoids
+            // building a new string on every OnGUI call.
+            if(remaining!=_shownSeconds||_feed.MyTurnPhase!=_shownPhase)
             {
                 _shownSeconds=remaining;
+                _shownPhase=_feed.MyTurnPhase;
                 _timerLine=$"<b>Ваш ход — {PhaseText(_feed.MyTurnPhase)}: {remaining} с</b>";
             }
             return _timerLine;

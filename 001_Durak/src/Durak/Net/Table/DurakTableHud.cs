@@ -72,6 +72,7 @@ namespace Durak.Net.Table
         /// the string.
         /// </summary>
         int _shownSeconds = -1;
+        GamePhase _shownPhase;
         string _timerLine = string.Empty;
 
         void Awake()
@@ -283,11 +284,12 @@ namespace Durak.Net.Table
             // which Max clamps to 0.
             var seconds = Mathf.Max(0,
                 Mathf.CeilToInt((float)(_feed.MyTurnEndsAt - Time.unscaledTimeAsDouble)));
-            // The string is formatted again only when the whole-second value changes; other frames
-            // reuse it.
-            if (seconds != _shownSeconds)
+            // The string is formatted again only when the whole-second value or the phase changes;
+            // other frames reuse it.
+            if (seconds != _shownSeconds || _feed.MyTurnPhase != _shownPhase)
             {
                 _shownSeconds = seconds;
+                _shownPhase = _feed.MyTurnPhase;
                 _timerLine = $"<b>Ваш ход — {PhaseText(_feed.MyTurnPhase)}: {seconds} с</b>";
             }
             return _timerLine;

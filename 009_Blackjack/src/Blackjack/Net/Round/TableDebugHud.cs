@@ -217,10 +217,16 @@ namespace Blackjack.Net.Round
                     _status = e.SeatIndex == LocalSeatIndex ? "ТВОЙ ХОД" : "думает " + who;
                     break;
                 case RoundEventType.PlayerActed:
-                    // Any chosen action stops the turn countdown; the label tells only Stand apart
-                    // from all the others.
+                    // Any chosen action stops the turn countdown; the label names the action.
                     _turnEndsAt = -1f;
-                    _status = who + ": " + (e.Action == PlayerAction.Stand ? "пас" : "ещё карту");
+                    _status = who + ": " + (e.Action switch
+                    {
+                        PlayerAction.Stand => "пас",
+                        PlayerAction.Double => "дабл",
+                        PlayerAction.Split => "сплит",
+                        PlayerAction.Surrender => "сдаётся",
+                        _ => "ещё карту",
+                    });
                     break;
 
                 case RoundEventType.HoleCardRevealed:
