@@ -21,6 +21,12 @@ namespace Blackjack.Bots
             // Clamps the configured bet into the table limits: with min 10 and max 500, 5 becomes
             // 10 and 800 becomes 500; if MinBet exceeds MaxBet, MaxBet wins.
             int amount = System.Math.Min(System.Math.Max(_betAmount, rules.MinBet), rules.MaxBet);
+            // A seat that cannot cover that bet (a bot taking over a player's short stack) sits out.
+            if (!seat.Bankroll.CanAfford(amount))
+            {
+                bet = default;
+                return BetDecision.SitOut;
+            }
             bet = new Bet(amount);
             return BetDecision.Placed;
         }

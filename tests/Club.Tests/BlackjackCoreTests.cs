@@ -63,6 +63,11 @@ namespace Club.Tests
                     Assert.Equal(before[seat.Index] - wagered + settled.Sum(e => e.Amount), seat.Bankroll.Amount);
                 }
             }
+
+            // A bot whose seat cannot cover its flat bet sits the round out.
+            var shortSeat = new Seat(0, new Bankroll(60)) { Provider = new BasicStrategyProvider(100) };
+            Assert.Equal(RoundEventType.RoundEnded, machine.PlayRound(new[] { shortSeat }).Last().Type);
+            Assert.Equal(60, shortSeat.Bankroll.Amount);
         }
 
         // Deal order: seat, dealer up card, seat, dealer hole card, then draws in play order.
