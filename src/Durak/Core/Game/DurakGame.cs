@@ -583,7 +583,7 @@ public sealed class DurakGame
 
     /// <summary>
     /// Places the hands from Deal.Hands in the order of the dealt seats. The events replay the deal
-    /// round by round, so index card in each hand is the card that seat got in that round, matching
+    /// round by round, so index round in each hand is the card that seat got in that round, matching
     /// the order in which Deal.Hands draws.
     /// </summary>
     private void DealHands()
@@ -598,10 +598,10 @@ public sealed class DurakGame
         for (var player = 0; player < seats.Count; player++)
             _hands[seats[player]] = hands[player];
 
-        for (var card = 0; card < DealSize; card++)
+        for (var round = 0; round < DealSize; round++)
         {
             foreach (var seat in seats)
-                _events.Add(DurakEvent.CardDrawn(seat, _hands[seat][card]));
+                _events.Add(DurakEvent.CardDrawn(seat, _hands[seat][round]));
         }
 
         // _activeSeats is filled here, so NextActiveAfter only works after dealing.
