@@ -104,13 +104,13 @@ public sealed class DurakClientState
                 break;
 
             default:
-                ApplyBoutEnd(gameEvent);
+                ApplyOtherEvent(gameEvent);
                 break;
         }
     }
 
     /// <summary>Остальные события партии.</summary>
-    private void ApplyBoutEnd(DurakEvent gameEvent)
+    private void ApplyOtherEvent(DurakEvent gameEvent)
     {
         switch (gameEvent.Type)
         {

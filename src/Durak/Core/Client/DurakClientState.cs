@@ -79,7 +79,7 @@ namespace Durak.Core.Client
         public bool IsFinished { get; private set; }
 
         /// <summary>
-        /// Kinds not handled here fall to ApplyBoutEnd, which throws for any kind it does not know
+        /// Kinds not handled here fall to ApplyOtherEvent, which throws for any kind it does not know
         /// either, so a new DurakEventType value needs a case in one of the two switches.
         /// </summary>
         public void Apply(DurakEvent gameEvent)
@@ -109,12 +109,12 @@ namespace Durak.Core.Client
                     ApplyTransfer(gameEvent);
                     break;
                 default:
-                    ApplyBoutEnd(gameEvent);
+                    ApplyOtherEvent(gameEvent);
                     break;
             }
         }
 
-        private void ApplyBoutEnd(DurakEvent gameEvent)
+        private void ApplyOtherEvent(DurakEvent gameEvent)
         {
             switch (gameEvent.Type)
             {
