@@ -164,8 +164,7 @@ public sealed class DurakGame
 
         // Only seats with a decider count as players, and Rules.Validate checks that number before
         // any card is drawn.
-        var playerCount = PlayingSeats(_deciders).Count;
-        Rules.Validate(playerCount);
+        Rules.Validate(PlayingSeats(_deciders).Count);
 
         _deck = deck ?? throw new ArgumentNullException(nameof(deck));
         // The trump is fixed from the deck before any card is dealt.
