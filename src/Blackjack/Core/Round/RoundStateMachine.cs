@@ -594,9 +594,9 @@ namespace Blackjack.Core.Round
             // Insurance is settled before hands and depends only on the dealer natural.
             if (seat.InsuranceAmount > 0)
             {
-                Payout returned = PayoutCalculator.SettleInsurance(seat.InsuranceAmount, dealerNatural);
-                seat.ApplyPayout(returned);
-                _events.Add(RoundEvent.InsuranceSettled(seat.Index, returned.Returned));
+                Payout insurance = PayoutCalculator.SettleInsurance(seat.InsuranceAmount, dealerNatural);
+                seat.ApplyPayout(insurance);
+                _events.Add(RoundEvent.InsuranceSettled(seat.Index, insurance.Returned));
             }
 
             for (int h = 0; h < seat.Hands.Count; h++)
