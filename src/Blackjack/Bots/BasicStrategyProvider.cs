@@ -1,5 +1,7 @@
+using System;
 using Blackjack.Core.Betting;
 using Blackjack.Core.Round;
+using Blackjack.Core.Rules;
 
 namespace Blackjack.Bots
 {
@@ -16,11 +18,11 @@ namespace Blackjack.Bots
             _betAmount = betAmount;
         }
 
-        public BetDecision DecideBet(Seat seat, Blackjack.Core.Rules.RulesConfig rules, out Bet bet)
+        public BetDecision DecideBet(Seat seat, RulesConfig rules, out Bet bet)
         {
             // Clamps the configured bet into the table limits: with min 10 and max 500, 5 becomes
             // 10 and 800 becomes 500; if MinBet exceeds MaxBet, MaxBet wins.
-            int amount = System.Math.Min(System.Math.Max(_betAmount, rules.MinBet), rules.MaxBet);
+            int amount = Math.Min(Math.Max(_betAmount, rules.MinBet), rules.MaxBet);
             // A seat that cannot cover that bet (a bot taking over a player's short stack) sits out.
             if (!seat.Bankroll.CanAfford(amount))
             {
