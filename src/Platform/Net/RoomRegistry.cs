@@ -143,8 +143,8 @@ namespace Platform.Net
         [ServerRpc(RequireOwnership = false)]
         public void RequestCreateRoom(string game, int seatCount, int botCount, string options, NetworkConnection caller = null)
         {
-            // Join does not check IsActive here, but JoinWhenReady and Wait check it before
-            // seating, so a dropped caller is never seated.
+            // A caller who has dropped gets no room; Wait checks again before seating one who
+            // drops while the room gets ready.
             if (_host == null || caller == null || !caller.IsActive) return;
 
             if (!TryReadSettings(game, seatCount, botCount, options, caller.ClientId, out var settings, out var problem)
