@@ -120,8 +120,8 @@ namespace Durak.Net.Table
         /// Client side: the last value sent to the server, while _wantedPointing holds the latest
         /// one asked for.
         /// </summary>
-        private short _reportedPointing = -1;
-        private short _wantedPointing = -1;
+        private short _reportedPointing = CardPointing.None;
+        private short _wantedPointing = CardPointing.None;
         private double _nextPointingSync;
         private double _nextPointingReport;
 
@@ -153,7 +153,7 @@ namespace Durak.Net.Table
         public short PointingOf(int seat)
         {
             // Seats outside 0..7 give -1 instead of throwing.
-            return seat >= 0 && seat < MaxSeats ? _shownPointing[seat] : (short)-1;
+            return seat >= 0 && seat < MaxSeats ? _shownPointing[seat] : CardPointing.None;
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Durak.Net.Table
             // reports.
             return client != -1 && _pointingClient[seat] == client
                 ? _playerPointing[seat]
-                : (short)-1;
+                : CardPointing.None;
         }
 
         [ServerRpc(RequireOwnership = false)]
@@ -227,7 +227,7 @@ namespace Durak.Net.Table
             }
             // Out-of-range values become -1 instead of being clamped: 1000 is kept and 1001 gives
             // -1.
-            _playerPointing[seat] = pointing < -1 || pointing > 1000 ? (short)-1 : pointing;
+            _playerPointing[seat] = pointing < CardPointing.None || pointing > CardPointing.Full ? CardPointing.None : pointing;
             _pointingClient[seat] = caller.ClientId;
         }
 
@@ -247,7 +247,7 @@ namespace Durak.Net.Table
             short[] pointing = new short[count];
             for (int i = 0; i < count; i++)
             {
-                pointing[i] = -1;
+                pointing[i] = CardPointing.None;
             }
             return pointing;
         }

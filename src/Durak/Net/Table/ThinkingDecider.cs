@@ -32,7 +32,7 @@ namespace Durak.Net.Table
         bool   _hasPlan;
         DurakDecision _plan;
         int    _planVersion = -1;
-        short  _pointing    = -1;
+        short  _pointing    = CardPointing.None;
 
         public ThinkingDecider(IDurakDecider inner, double thinkSeconds, Func<double> clock)
         {
@@ -45,7 +45,7 @@ namespace Durak.Net.Table
         /// На какую карту указать прямо сейчас: пока решатель ещё думает над
         /// ходом, иначе ничего.
         /// </summary>
-        public short Pointing => _isThinking ? _pointing : (short)-1;
+        public short Pointing => _isThinking ? _pointing : CardPointing.None;
 
         public bool TryDecide(DurakTurn turn, out DurakDecision decision)
         {
@@ -83,7 +83,7 @@ namespace Durak.Net.Table
             // No plan, or a plan without cards, points at nothing.
             _pointing = _hasPlan && _plan.Cards.Count > 0
                 ? CardPointing.Of(IndexInHand(turn.Hand, _plan.Cards[0]), turn.Hand.Count)
-                : (short)-1;
+                : CardPointing.None;
         }
 
         /// <summary>
