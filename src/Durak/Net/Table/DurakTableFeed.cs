@@ -192,7 +192,7 @@ namespace Durak.Net.Table
             _pointingClient = new int[_playerCount];
             for (int i = 0; i < _playerCount; i++)
             {
-                _pointingClient[i] = -1;
+                _pointingClient[i] = TableDeciders.NoPlayer;
             }
         }
 
@@ -207,7 +207,7 @@ namespace Durak.Net.Table
             // A report counts only while the client that sent it still sits at the seat. If the
             // seat empties (-1) or passes to another client, it reads -1 until the new occupant
             // reports.
-            return client != -1 && _pointingClient[seat] == client
+            return client != TableDeciders.NoPlayer && _pointingClient[seat] == client
                 ? _playerPointing[seat]
                 : CardPointing.None;
         }
@@ -342,9 +342,9 @@ namespace Durak.Net.Table
         {
             // An empty seat forgets its client, so whoever sits there next, even the same client,
             // gets a fresh send.
-            if (clientId == -1)
+            if (clientId == TableDeciders.NoPlayer)
             {
-                _sentClients[seat] = -1;
+                _sentClients[seat] = TableDeciders.NoPlayer;
                 return;
             }
             game.FillOptions(seat, _scratchOptions);
@@ -371,7 +371,7 @@ namespace Durak.Net.Table
             // whose client just had its options reset by a game start gets them again.
             if (seat >= 0 && _sentClients != null)
             {
-                _sentClients[seat] = -1;
+                _sentClients[seat] = TableDeciders.NoPlayer;
                 _optionsDirty = true;
             }
         }
@@ -402,7 +402,7 @@ namespace Durak.Net.Table
             for (int i = 0; i < playerCount; i++)
             {
                 _sentOptions[i] = new DurakSeatOptions();
-                _sentClients[i] = -1;
+                _sentClients[i] = TableDeciders.NoPlayer;
             }
             // From here on, every session start and event is broadcast.
             _session.GameStarted += SendGameStartToAll;
