@@ -60,7 +60,7 @@ namespace Durak.Net.Table
         {
             // Sized by the player count given to Attach, so Attach must set _playerCount before
             // this runs.
-            _emoteLimiter = new EmoteLimiter(_playerCount, (double)EmoteCooldown);
+            _emoteLimiter = new EmoteLimiter(_playerCount, EmoteCooldown);
         }
 
         [ServerRpc(RequireOwnership = false)]
