@@ -150,9 +150,9 @@ namespace Durak.Net.Table
         /// </summary>
         IDurakDecider[] DecidersOfTakenSeats()
         {
-            var now = new IDurakDecider[_deciders.Length];
-            for (var i = 0; i < now.Length; i++) now[i] = _taken[i] ? _deciders[i] : null;
-            return now;
+            var current = new IDurakDecider[_deciders.Length];
+            for (var i = 0; i < current.Length; i++) current[i] = _taken[i] ? _deciders[i] : null;
+            return current;
         }
 
         void AdvanceGame()
