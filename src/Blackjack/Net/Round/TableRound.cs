@@ -87,11 +87,11 @@ namespace Blackjack.Net.Round
         {
             // Five is the seat limit of the table; a larger room is refused with a message that
             // names both numbers.
-            if (settings.SeatCount > 5)
+            if (settings.SeatCount > TableLimits.MaxSeats)
             {
                 problem = string.Format(
                     "Стол блэкджека держит не больше {0} мест, заказано {1}.",
-                    5, settings.SeatCount);
+                    TableLimits.MaxSeats, settings.SeatCount);
 
                 return false;
             }
