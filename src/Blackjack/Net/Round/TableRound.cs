@@ -484,7 +484,7 @@ namespace Blackjack.Net.Round
                 bool playerSeat = _table.GetSlot(i).Occupancy == SeatOccupancy.Player;
                 // Any seat not held by a player, empty ones included, gets its bot provider; empty
                 // seats are then left out when the round is assembled.
-                _seats[i].Provider = playerSeat ? _playerProviders[i] : (IActionProvider)_botProviders[i];
+                _seats[i].Provider = playerSeat ? _playerProviders[i] : _botProviders[i];
             }
         }
 
