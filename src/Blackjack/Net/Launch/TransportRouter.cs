@@ -254,8 +254,7 @@ namespace Blackjack.Net.Launch
 
                 // Any choice other than WebSocket looks for Tugboat, which is right because Auto
                 // is already resolved before this is called.
-                var wanted = choice == TransportChoice.WebSocket ? isWs : isUdp;
-                if (wanted)
+                if (choice == TransportChoice.WebSocket ? isWs : isUdp)
                     return i;
             }
 

@@ -401,8 +401,7 @@ namespace Blackjack.Net.Round
                 _botProviders[i] = new ThinkingProvider(strategy, _botThinkSeconds);
                 _playerProviders[i] = new NetworkPlayerProvider(_betAmount, _decisionTimeoutSeconds);
 
-                Bankroll bankroll = new Bankroll(_startingMoney);
-                _seats[i] = new Seat(i, bankroll) { Provider = _botProviders[i] };
+                _seats[i] = new Seat(i, new Bankroll(_startingMoney)) { Provider = _botProviders[i] };
             }
         }
 
