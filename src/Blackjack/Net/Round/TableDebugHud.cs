@@ -1,6 +1,5 @@
 using Blackjack.Core.Hands;
 using Blackjack.Core.Round;
-using Blackjack.Net.Round;
 using FishNet.Connection;
 using Platform.Cards;
 using Platform.Core.Seats;
