@@ -33,8 +33,8 @@ public static class TableLayout
    throw new ArgumentOutOfRangeException("seatCount",seatCount,"Мест должно быть хотя бы одно.");
   if (seatCount==1)
    return minRadius;
-  float halfarc=arcDegrees/(seatCount-1)*0.5f*Mathf.Deg2Rad;
-  float byGap=minSeatSpacing/(2f*Mathf.Sin(halfarc));
+  float halfStep=arcDegrees/(seatCount-1)*0.5f*Mathf.Deg2Rad;
+  float byGap=minSeatSpacing/(2f*Mathf.Sin(halfStep));
   return Mathf.Max(minRadius,byGap);
  }
 
