@@ -100,7 +100,7 @@ public sealed class SeatScoreBoard: MonoBehaviour
  {
   for (int seat=0;seat<_table.SeatCount;seat++)
    SetText(seat,DescribeSeat(seat));
-  SetText(-1,DescribeDealer());
+  SetText(RoundEvent.DealerSeatIndex,DescribeDealer());
  }
  /// <summary>
  /// Produces one total per non-empty hand, in hand order. For example, after a split into hands
@@ -207,7 +207,7 @@ public sealed class SeatScoreBoard: MonoBehaviour
  /// </summary>
  private Transform GetAnchor(int seatIndex)
  {
-  if (seatIndex==-1)
+  if (seatIndex==RoundEvent.DealerSeatIndex)
    return _table.DealerAnchor;
   if (seatIndex<0 || seatIndex>=_table.SeatCount)
    return null;

@@ -271,7 +271,7 @@ public sealed class TableCardPresenter: MonoBehaviour,IRoundPresentation
  }
  private Transform GetAnchor(int seatIndex,int handIndex)
  {
-  if (seatIndex==-1)
+  if (seatIndex==RoundEvent.DealerSeatIndex)
    return _table.DealerAnchor;
   if (seatIndex<0 || seatIndex>=_table.SeatCount)
    return null;
