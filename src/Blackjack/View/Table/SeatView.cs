@@ -65,10 +65,9 @@ public sealed class SeatView: MonoBehaviour
  /// </summary>
  private Transform CreateAnchor(string anchorName)
  {
-  GameObject anchor=new GameObject(anchorName);
-  Transform transform=anchor.transform;
-  transform.SetParent(base.transform,false);
-  return transform;
+  Transform anchor=new GameObject(anchorName).transform;
+  anchor.SetParent(transform,false);
+  return anchor;
  }
 }
 }
