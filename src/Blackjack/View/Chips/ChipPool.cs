@@ -84,8 +84,7 @@ namespace Blackjack.View.Chips
             chip.transform.localScale = _chipScale;
 
             chip.AddComponent<MeshFilter>().sharedMesh = _mesh;
-            MeshRenderer meshRenderer = chip.AddComponent<MeshRenderer>();
-            meshRenderer.sharedMaterial = _material;
+            chip.AddComponent<MeshRenderer>().sharedMaterial = _material;
 
             ChipView view = chip.AddComponent<ChipView>();
             chip.SetActive(false);

@@ -94,8 +94,7 @@ public sealed class TableFigures
   if (occupant==null)
   {
    // The prefab is instantiated as a child of the anchor and renamed, so that later calls find it.
-   GameObject host=UnityEngine.Object.Instantiate(_characterPrefab,anchor);
-   occupant=host.transform;
+   occupant=UnityEngine.Object.Instantiate(_characterPrefab,anchor).transform;
    occupant.name="Figure";
   }
   occupant.localPosition=offset;
