@@ -40,7 +40,7 @@ public sealed class TableCardPresenter: MonoBehaviour,IRoundPresentation
  private PresentationQueue _queue;
  private CardView _flying;
  /// <summary>
- /// The last card dealt face down, waiting for DealerCardRevealed; it is cleared on reveal or when
+ /// The last card dealt face down, waiting for HoleCardRevealed; it is cleared on reveal or when
  /// a new game starts.
  /// </summary>
  private CardView _holeCard;
