@@ -121,7 +121,7 @@ namespace Durak.View.Table
             // Mounting is retried every frame while the viewer is seated but unmounted. This
             // covers a figure that appears after Apply ran. _failedFigure stops these retries for
             // a figure that lacks the eye rig.
-            if (_camera != null && _table.Viewer != -1 && _mountedFigure == null) TryMountEyes();
+            if (_camera != null && _table.Viewer != DurakTableLayout.NoViewer && _mountedFigure == null) TryMountEyes();
             if (_eyeMount != null) _camera.transform.SetPositionAndRotation(_eyeMount.position, _eyeMount.rotation);
         }
 
@@ -139,7 +139,7 @@ namespace Durak.View.Table
             // again.
             if (_camera == null && TryBorrow() == false) return;
 
-            if (_table.Viewer == -1)
+            if (_table.Viewer == DurakTableLayout.NoViewer)
             {
                 ShowOverTable();
                 return;
@@ -173,9 +173,9 @@ namespace Durak.View.Table
             // A spectator's view comes from a point on the circle plus the rig's distance, eye
             // height and aim settings. A seated viewer's view comes from the chair pose plus the
             // rest eye offset.
-            if (_table.Viewer == -1)
+            if (_table.Viewer == DurakTableLayout.NoViewer)
                 return DurakTableLayout.HeadView(
-                    DurakTableLayout.OnCircle(0, -1, seats, 1f), _distance,
+                    DurakTableLayout.OnCircle(0, DurakTableLayout.NoViewer, seats, 1f), _distance,
                     _eyeHeight, _table.TableHeight, _aimBeyondCenter);
 
             return DurakTableLayout.SeatedEyeView(

@@ -840,7 +840,7 @@ namespace Durak.View.Table
             {
                 // Length grows with the held scale and shrinks as the pool's card scale grows.
                 // Example: held scale 1.2 with a card scale of 2 gives 0.18 × 1.2 / 2 = 0.108.
-                return 0.18f * _heldCardScale / _pool.CardScale;
+                return DurakCardLayout.CardLength * _heldCardScale / _pool.CardScale;
             }
         }
 
