@@ -99,13 +99,13 @@ namespace Durak.View.Table
 
         private void AimAt(SeatReach arm, CardView card, float cardLength)
         {
-            var card3 = card.transform;
+            var cardTransform = card.transform;
             arm.Use(ReachClip.Play);
             arm.Drive(_timing.Hover, 1f, 1f);
             arm.SetPinch(0f);
             // Aims GripShare of the way along the card's forward axis: a length of 0.09 gives a
             // point 0.036 ahead of the card's origin.
-            arm.Aim(card3.position + card3.forward * (cardLength * GripShare));
+            arm.Aim(cardTransform.position + cardTransform.forward * (cardLength * GripShare));
         }
 
         /// <summary>What the seat's remote figure announced; -1 without a network.</summary>
