@@ -82,12 +82,11 @@ namespace Durak.View.Table
         /// <summary>Карта отбоя на заданном слое, чуть развёрнута.</summary>
         public static Pose DiscardCard(int layer, float tableHeight)
         {
-            var offset = -PileOffset;
             // The yaw cycles within -15 to 14 degrees: layer 0 gives -15, layer 1 gives -8, and
             // layer 2 gives -1.
             var yaw = (layer * 37) % 30 - 15f;
 
-            return new Pose(new Vector3(offset, tableHeight + Layer * (layer + 1), 0f),
+            return new Pose(new Vector3(-PileOffset, tableHeight + Layer * (layer + 1), 0f),
                 Quaternion.Euler(0f, yaw, 0f) * FaceDown);
         }
 

@@ -66,8 +66,7 @@ namespace Durak.View.Table
             _net?.ReportPointing(viewer >= 0 ? ownPointing : NoCard);
             for (var seat = 0; seat < seatCount; seat++)
             {
-                var seatPointing = seat == viewer ? ownPointing : RemotePointing(seat);
-                Point(seat, seatPointing, cardLength);
+                Point(seat, seat == viewer ? ownPointing : RemotePointing(seat), cardLength);
             }
         }
 

@@ -231,8 +231,7 @@ namespace Durak.View.Table
         {
             if (_root == null)
             {
-                var rootObject = new GameObject("Figures");
-                _root = rootObject.transform;
+                _root = new GameObject("Figures").transform;
                 _root.SetParent(transform, false);
             }
 

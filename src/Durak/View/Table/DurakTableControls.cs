@@ -269,8 +269,7 @@ namespace Durak.View.Table
             {
                 // A toggle drawn in button style reads as a pressed button and returns the new
                 // state.
-                bool toggled = GUILayout.Toggle(_transfer, "Перевести картой", GUI.skin.button);
-                SetTransfer(toggled);
+                SetTransfer(GUILayout.Toggle(_transfer, "Перевести картой", GUI.skin.button));
             }
             if (options.CanPass)
             {
