@@ -16,8 +16,8 @@ namespace Durak.View.Table
     public static class DurakAvatarMap
     {
         /// <summary>
-        /// Only passing, taking, beating off and a game over get a gesture of their own. Every
-        /// other event type maps to Default, which the presenter treats as no gesture.
+        /// Only passing, beating off and a game over get a gesture of their own. Every
+        /// other event type maps to None, which the presenter treats as no gesture.
         /// </summary>
         public static SeatGesture GestureOf(DurakEvent gameEvent)
         {
@@ -27,8 +27,8 @@ namespace Durak.View.Table
                 case DurakEventType.PickedUp: return SeatGesture.None;
                 case DurakEventType.BeatOff: return SeatGesture.Bito;
                 case DurakEventType.GameEnded:
-                    // A game over with Seat -1 has nobody to play Lose, so it falls back to
-                    // Default.
+                    // A game over with Seat -1 has nobody to play Despair, so it falls back to
+                    // None.
                     return gameEvent.Seat != -1 ? SeatGesture.Despair : SeatGesture.None;
                 default: return SeatGesture.None;
             }

@@ -66,7 +66,7 @@ namespace Durak.View.Table
         private void Show(DurakEvent gameEvent, bool live)
         {
             // The attacker is recorded before the live check. Events replayed during a restore
-            // therefore still leave it correct for the next live BeatenOff.
+            // therefore still leave it correct for the next live BeatOff.
             if (gameEvent.Type == DurakEventType.BoutStarted) _attacker = gameEvent.Seat;
             if (live == false) return; // восстановление ничего не исполняет
 
@@ -82,9 +82,9 @@ namespace Durak.View.Table
             PlayAt(actor, DurakAvatarMap.GestureOf(gameEvent));
 
             var reaction = DurakAvatarMap.ReactionOf(gameEvent);
-            // The reaction check sits in the loop condition, so a Default reaction plays nothing.
-            // For a game over lost by seat 2 at a table of four, seat 2 plays Lose and seats 0, 1
-            // and 3 play Laugh.
+            // The reaction check sits in the loop condition, so a None reaction plays nothing.
+            // For a game over lost by seat 2 at a table of four, seat 2 plays Despair and seats 0,
+            // 1 and 3 play Cheer.
             for (var seat = 0; seat < _table.SeatCount && reaction != SeatGesture.None; seat++)
                 if (seat != actor) PlayAt(seat, reaction);
         }
@@ -92,7 +92,7 @@ namespace Durak.View.Table
         private void PlayAt(int seat, SeatGesture gesture)
         {
             var avatar = _figures.AvatarAt(seat);
-            // A Default gesture plays nothing, and seats without an avatar are skipped.
+            // A None gesture plays nothing, and seats without an avatar are skipped.
             if (gesture != SeatGesture.None && avatar != null) avatar.Play(gesture);
         }
 

@@ -1,7 +1,7 @@
 /*
  * Shows the final standings over the table when a game ends and keeps them until the next deal. It
- * listens to the card presenter: each OutOfGame event appends its seat to the finishing order, and
- * a GameOver event turns that order into text through DurakGameOverText. The next GameShown clears
+ * listens to the card presenter: each PlayerOut event appends its seat to the finishing order, and
+ * a GameEnded event turns that order into text through DurakGameOverText. The next GameShown clears
  * both. OnGUI draws the text as a centred label, building its style lazily and caching its height.
  */
 using System;

@@ -134,9 +134,9 @@ namespace Durak.View.Table
         /// </summary>
         private bool MustShowAtOnce()
         {
-            // Example: the queue [live Played, live deal] shows both in one tick because the deal
-            // is counted. The queue [replayed Drew, live Played] flushes only the Drew, and the
-            // Played waits for the next tick.
+            // Example: the queue [live Attacked, live deal] shows both in one tick because the deal
+            // is counted. The queue [replayed CardDrawn, live Attacked] flushes only the CardDrawn,
+            // and the Attacked waits for the next tick.
             return _pending.Count > 0 && (_pendingLiveStarts > 0 || _pending.Peek().IsReplay);
         }
 

@@ -420,7 +420,7 @@ namespace Durak.View.Table
             var state = _source.ClientState;
             if (state == null) { return; }
             _trumpBadge = TrumpBadge(state.BottomCard, state.DeckRemaining);
-            // Transfer is cleared whenever the phase is not Defending, and when a turn has just
+            // Transfer is cleared whenever the phase is not Defense, and when a turn has just
             // begun, so each new defence starts in normal mode.
             if ((_moves.MyTurnPhase != GamePhase.Defense)
                 || (_moves.IsMyTurn && !_wasMyTurn)) { _transfer = false; }
