@@ -12,6 +12,8 @@ namespace Durak.View.Table
 
         public const float MaxArc = 0.12f;
 
+        private const float ArcPerDistance = 0.3f;
+
         public static Pose At(Pose from, Pose to, float progress)
         {
             float t = Mathf.Clamp01(progress);
@@ -19,7 +21,7 @@ namespace Durak.View.Table
             // Hop height is distance times 0.3, capped at MaxArc. A 0.2 move peaks 0.06 high, and
             // anything from 0.4 up peaks at 0.12. The term 4·arc·t·(1−t) is zero at both ends and
             // highest at t = 0.5.
-            float arc = Mathf.Min(MaxArc, Vector3.Distance(from.position, to.position) * FlightSeconds);
+            float arc = Mathf.Min(MaxArc, Vector3.Distance(from.position, to.position) * ArcPerDistance);
 
             return new Pose(
                 Vector3.Lerp(from.position, to.position, eased) + Vector3.up * (4f * arc * t * (1f - t)),
