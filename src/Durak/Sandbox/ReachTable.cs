@@ -13,7 +13,7 @@ using UnityEngine;
 namespace Durak.Sandbox
 {
     /// <summary>
-    /// The review table: three open attacks waiting to be beaten and a stockpile to draw from.
+    /// The stand's table: three open attacks waiting to be beaten and a stockpile to draw from.
     /// </summary>
     public sealed class ReachTable
     {
