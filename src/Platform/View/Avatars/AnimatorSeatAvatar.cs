@@ -46,7 +46,7 @@ namespace Platform.View.Avatars
 
         private static int GetTrigger(SeatGesture gesture)
         {
-            // Any other SeatGesture value goes to the Blackjack set (AnimatorSeatAvatar.2.cs).
+            // Any other SeatGesture value goes to the Blackjack set (AnimatorSeatAvatar.BlackjackGestures.cs).
             return gesture switch
             {
                 SeatGesture.Cheer => CheerTrigger,
