@@ -50,16 +50,16 @@ namespace Platform.View.Cards
 
         public void SetCard(Rank rank, Suit suit)
         {
-            CardAtlas.GetFaceUvOffset(rank, suit, out var seamU, out var seamV);
-            ApplyFaceOffset(seamU, seamV);
+            CardAtlas.GetFaceUvOffset(rank, suit, out var offsetU, out var offsetV);
+            ApplyFaceOffset(offsetU, offsetV);
         }
 
         public void ShowBack()
         {
             // The back uses the index overload of the atlas lookup, with BackFace in place of a
             // rank and suit.
-            CardAtlas.GetFaceUvOffset(BackFace, out var seamU, out var seamV);
-            ApplyFaceOffset(seamU, seamV);
+            CardAtlas.GetFaceUvOffset(BackFace, out var offsetU, out var offsetV);
+            ApplyFaceOffset(offsetU, offsetV);
         }
 
         /// <summary>
