@@ -117,9 +117,9 @@ namespace Platform.View
                 case NicknameProblem.Empty:
                     return "Имя пустое.";
                 case NicknameProblem.TooShort:
-                    return string.Format("Слишком коротко, нужно хотя бы {0} символа.", 2);
+                    return string.Format("Слишком коротко, нужно хотя бы {0} символа.", NicknameRules.MinLength);
                 case NicknameProblem.TooLong:
-                    return string.Format("Слишком длинно, не больше {0} символов.", 16);
+                    return string.Format("Слишком длинно, не больше {0} символов.", NicknameRules.MaxLength);
                 case NicknameProblem.ForbiddenCharacter:
                     return "Разрешены буквы, цифры, пробел, дефис и подчёркивание.";
                 default:
