@@ -9,7 +9,7 @@
  */
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
-using InputMouse = UnityEngine.InputSystem.Mouse;
+using UnityEngine.InputSystem;
 
 namespace Platform.View.Avatars {
     [RequireComponent(typeof(AvatarGaze))]
@@ -93,7 +93,7 @@ namespace Platform.View.Avatars {
         }
 
         private void Update() {
-            if (_gaze == null || !_gaze.IsControlled || InputMouse.current is null
+            if (_gaze == null || !_gaze.IsControlled || Mouse.current is null
                 || Viewpoints.ViewpointTour.IsActive) {
                 return;
             }
@@ -104,17 +104,17 @@ namespace Platform.View.Avatars {
             if (Cursor.lockState != CursorLockMode.Locked) {
                 return;
             }
-            var mouse = InputMouse.current.delta.ReadValue();
+            var mouse = Mouse.current.delta.ReadValue();
             ApplyYaw(mouse.x);
             ApplyPitch(mouse.y);
             MoveLookTargets();
-            ApplyHeadWeight(InputMouse.current.rightButton.isPressed);
+            ApplyHeadWeight(Mouse.current.rightButton.isPressed);
         }
 
         private void LookWhileButtonHeld() {
-            bool held = InputMouse.current.rightButton.isPressed;
+            bool held = Mouse.current.rightButton.isPressed;
             if (held) {
-                var mouse = InputMouse.current.delta.ReadValue();
+                var mouse = Mouse.current.delta.ReadValue();
                 ApplyYaw(mouse.x);
                 ApplyPitch(mouse.y);
             }
