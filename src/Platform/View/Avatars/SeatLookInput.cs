@@ -104,9 +104,9 @@ namespace Platform.View.Avatars {
             if (Cursor.lockState != CursorLockMode.Locked) {
                 return;
             }
-            var mouse = Mouse.current.delta.ReadValue();
-            ApplyYaw(mouse.x);
-            ApplyPitch(mouse.y);
+            var delta = Mouse.current.delta.ReadValue();
+            ApplyYaw(delta.x);
+            ApplyPitch(delta.y);
             MoveLookTargets();
             ApplyHeadWeight(Mouse.current.rightButton.isPressed);
         }
@@ -114,9 +114,9 @@ namespace Platform.View.Avatars {
         private void LookWhileButtonHeld() {
             bool held = Mouse.current.rightButton.isPressed;
             if (held) {
-                var mouse = Mouse.current.delta.ReadValue();
-                ApplyYaw(mouse.x);
-                ApplyPitch(mouse.y);
+                var delta = Mouse.current.delta.ReadValue();
+                ApplyYaw(delta.x);
+                ApplyPitch(delta.y);
             }
             else {
                 ReturnToRest();
