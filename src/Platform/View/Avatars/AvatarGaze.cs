@@ -130,11 +130,11 @@ namespace Platform.View.Avatars
             // For example, 17.5° with a 35° turn angle gives 0.5, and the weight goes halfway from
             // 0.1 to 0.6, which is 0.35. The Max keeps the divisor at one degree or more.
             var turn = Vector3.Angle(transform.forward, toTarget) / Mathf.Max(1f, _headTurnAngle);
-            var weight = Mathf.Clamp01(turn);
-            var target2 = Mathf.Lerp(_headWeightMin, _headWeightMax, weight);
+            var blend = Mathf.Clamp01(turn);
+            var desired = Mathf.Lerp(_headWeightMin, _headWeightMax, blend);
 
             // Вес головы меняется плавно.
-            _headWeight = Mathf.Lerp(_headWeight, target2, Time.deltaTime * _headWeightSpeed);
+            _headWeight = Mathf.Lerp(_headWeight, desired, Time.deltaTime * _headWeightSpeed);
             _headAim.weight = _headWeight;
         }
     }
