@@ -152,8 +152,8 @@ namespace Platform.View.Avatars
         LidPath BuildPath(LidPair lid, Transform eye) {
             var eyeSpace = lid.Upper.parent;
             // Offsets are measured from the eye centre, expressed in the upper lid's parent space.
-            var bone = lid.Upper.localPosition - eyeSpace.InverseTransformPoint(eye.position);
-            var closing = lid.Lower.localPosition
+            var upper = lid.Upper.localPosition - eyeSpace.InverseTransformPoint(eye.position);
+            var lower = lid.Lower.localPosition
                 - eyeSpace.InverseTransformPoint(eye.position);
 
             // Дуга идёт вокруг правой оси фигуры от верхнего века к нижнему;
@@ -161,11 +161,11 @@ namespace Platform.View.Avatars
             var rightInEyeSpace = eyeSpace.InverseTransformDirection(transform.right);
             // Both offsets lose their part along the figure's right axis, so the angle is measured
             // in the plane the lid swings in.
-            var toward = bone - Vector3.Project(bone, rightInEyeSpace);
-            var down = closing - Vector3.Project(closing, rightInEyeSpace);
+            var upperInPlane = upper - Vector3.Project(upper, rightInEyeSpace);
+            var lowerInPlane = lower - Vector3.Project(lower, rightInEyeSpace);
             // The signed angle in degrees from the upper lid to the lower one. For 50° and a close
             // arc of 0.8, the closed lid turns 40°.
-            var sign = Vector3.SignedAngle(toward, down, rightInEyeSpace);
+            var angle = Vector3.SignedAngle(upperInPlane, lowerInPlane, rightInEyeSpace);
 
             // Вынос вперёд — вдоль оси фигуры, чтобы веко не ушло под глазное яблоко.
             var outward = eyeSpace.InverseTransformDirection(transform.forward) * _forwardPush;
@@ -175,8 +175,8 @@ namespace Platform.View.Avatars
             return new LidPath {
                 Bone = lid.Upper,
                 Center = eyeSpace.InverseTransformPoint(eye.position),
-                Open = bone,
-                Closed = Quaternion.AngleAxis(sign * _closeArc, rightInEyeSpace) * bone + outward,
+                Open = upper,
+                Closed = Quaternion.AngleAxis(angle * _closeArc, rightInEyeSpace) * upper + outward,
             };
         }
 
