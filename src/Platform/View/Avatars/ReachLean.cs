@@ -136,14 +136,14 @@ namespace Platform.View.Avatars
             for (var i = 0; i < spine.Length; i++) {
                 var lean = new GameObject("Lean_" + spine[i].name);
                 lean.transform.SetParent(go.transform, false);
-                var bone = lean.AddComponent<OverrideTransform>();
-                bone.data.constrainedObject = spine[i];
-                bone.data.sourceObject = _source;
+                var constraint = lean.AddComponent<OverrideTransform>();
+                constraint.data.constrainedObject = spine[i];
+                constraint.data.sourceObject = _source;
                 // Pivot space with zero position weight lets each bone only rotate, blending in
                 // its share of the source rotation.
-                bone.data.space = OverrideTransformData.Space.Pivot;
-                bone.data.positionWeight = 0f;
-                bone.data.rotationWeight = shares[i];
+                constraint.data.space = OverrideTransformData.Space.Pivot;
+                constraint.data.positionWeight = 0f;
+                constraint.data.rotationWeight = shares[i];
             }
 
             return rig;
