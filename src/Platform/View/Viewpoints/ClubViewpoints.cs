@@ -135,10 +135,8 @@ namespace Platform.View.Viewpoints
                 // Relies on Digit1…Digit9 and Numpad1…Numpad9 being consecutive in the Key enum: i
                 // = 2 gives Digit3 and Numpad3. When several keys are pressed, the lowest index
                 // wins.
-                Key oneKey = Key.Digit1 + i;
-                Key numKey = Key.Numpad1 + i;
-                if (Keyboard.current[oneKey].wasPressedThisFrame
-                    || Keyboard.current[numKey].wasPressedThisFrame)
+                if (Keyboard.current[Key.Digit1 + i].wasPressedThisFrame
+                    || Keyboard.current[Key.Numpad1 + i].wasPressedThisFrame)
                 {
                     return i;
                 }

@@ -40,10 +40,9 @@ namespace Platform.View.Viewpoints
 
         private void OnEnable()
         {
-            Quaternion rotation = transform.rotation;
             // Seeding from the current rotation means enabling the component never makes the view
             // jump; roll is dropped.
-            ViewpointLook.FromRotation(rotation, out _yaw, out _pitch);
+            ViewpointLook.FromRotation(transform.rotation, out _yaw, out _pitch);
         }
 
         private void OnDisable()
